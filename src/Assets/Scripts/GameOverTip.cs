@@ -17,6 +17,11 @@ namespace Dig
             Diamonds
         }
 
+        public enum TipTypes
+        {
+            Defeat = 0
+        }
+
         public I2.Loc.Localize TipBody;
         public I2.Loc.Localize TipAdBody;
         public GameObject TipButton;

@@ -219,6 +219,7 @@ namespace Dig
 		{
 			Utils.gameState = null;
 			Utils.ActiveLevelNumber = null;
+			Utils.currentLevelOriginalData = null;
 			Utils.playerSave = new PlayerSave();
 			Utils.Save();
 			Application.LoadLevel("SplashScene");

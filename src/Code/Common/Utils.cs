@@ -7,12 +7,8 @@ using System.Xml.Serialization;
 using System.IO;
 using Prime31;
 using Unibill;
-using Unibill.Impl;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CodeStage.AntiCheat.Storage;
-using Dig.Enemies;
-using Dig.Shop;
-using tk2dRuntime.TileMap;
 using Newtonsoft.Json;
 using I2.Loc;
 using UnityEngine.Advertisements;
@@ -489,6 +485,13 @@ namespace Dig.Common
 			Right,
 			LeftRight,
 			LeftRightCenter
+		};
+
+		public enum Castle {
+			Outcrop = 0,
+			Forest = 1,
+			Hills = 2,
+			Ports = 3
 		};
 
         public enum IAPTransactionState
@@ -1739,7 +1742,7 @@ namespace Dig.Common
 
 		#region Tower Types
 		
-        public static bool IsIceTowerType(TowerType type)
+        public static bool IsIceTowerType(this TowerType type)
         {
             if (type == TowerType.IceBolt || type == TowerType.FrostBolt || type == TowerType.LongBolt)
             {
@@ -1748,7 +1751,7 @@ namespace Dig.Common
             return false;
         }
         
-        public static bool IsFireTowerType(TowerType type)
+        public static bool IsFireTowerType(this TowerType type)
         {
             if (type == TowerType.Fire || type == TowerType.Rapid || type == TowerType.FireBomb)
             {
@@ -1757,7 +1760,7 @@ namespace Dig.Common
             return false;
         }
         
-        public static bool IsLightningTowerType(TowerType type)
+        public static bool IsLightningTowerType(this TowerType type)
         {
             if (type == TowerType.Lightning || type == TowerType.Branching || type == TowerType.Charging)
             {
@@ -1766,7 +1769,7 @@ namespace Dig.Common
             return false;
         }
         
-        public static bool IsEarthTowerType(TowerType type)
+        public static bool IsEarthTowerType(this TowerType type)
         {
             if (type == TowerType.Earth || type == TowerType.Splash || type == TowerType.Concussion)
             {

@@ -1072,7 +1072,7 @@ namespace Dig.Common
                 case 3:
                     return SupportRangeBonus1;
                 case 4:
-                    return SupportDamageBonus1;
+                    return SupportXPBonus1;
                 case 5:
                     return GoldBonus2;
                 case 6:
@@ -1082,7 +1082,7 @@ namespace Dig.Common
                 case 8:
                     return CrystalMiningBonus1;
                 case 9:
-                    return SupportXPBonus1;
+                    return SupportDamageBonus1;
                 case 10:
                     return CrystalBonus1;
                 case 11:
@@ -1126,12 +1126,12 @@ namespace Dig.Common
                 case 1: DamageTrapUpgrade = value; break;
                 case 2: FreezeTrapUpgrade = value; break;
                 case 3: SupportRangeBonus1 = value; break;
-                case 4: SupportDamageBonus1 = value; break;
+                case 4: SupportXPBonus1 = value; break;
                 case 5: GoldBonus2 = value; break;
                 case 6: GoldMiningBonus1 = value; break;
                 case 7: StickyTrapUpgrade = value; break;
                 case 8: CrystalMiningBonus1 = value; break;
-                case 9: SupportXPBonus1 = value; break;
+                case 9: SupportDamageBonus1 = value; break;
                 case 10: CrystalBonus1 = value; break;
                 case 11: AcidTrapUpgrade = value; break;
                 case 12: GoldMiningBonus2 = value; break;

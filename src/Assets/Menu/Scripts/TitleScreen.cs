@@ -122,7 +122,7 @@ namespace Dig
 						TwitterSprite.gameObject.SetActive(true);
 						NewsSprite.gameObject.SetActive(true);
 						BetaLabel.gameObject.SetActive(Utils.BetaMode);
-						BetaLabelOutline.gameObject.SetActive(true);
+						BetaLabelOutline.gameObject.SetActive(Utils.BetaMode);
 					}
 				}
 

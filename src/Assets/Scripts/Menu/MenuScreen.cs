@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Dig.Common;
 using I2.Loc;
-using NewSocial;
-using Stats;
 using TMPro;
 using UnityEngine;
 
@@ -1329,12 +1327,7 @@ namespace Dig
             {
                 UnlockScreen.Hide(true);
 
-                if (Utils.UnlockSurvival)
-                {
-                    Utils.UnlockSurvival = false;
-                    NavigateLevelSelect(0, false, true);
-                }
-                else if (Utils.UnlockChapter2)
+                if (Utils.UnlockChapter2)
                 {
                     Utils.UnlockChapter2 = false;
                     NavigateLevelSelect(2, false, true);
@@ -1353,6 +1346,11 @@ namespace Dig
                 {
                     Utils.UnlockChapter5 = false;
                     NavigateLevelSelect(5, false, true);
+                }
+                else if (Utils.UnlockSurvival)
+                {
+                    Utils.UnlockSurvival = false;
+                    NavigateLevelSelect(0, false, true);
                 }
                 else if (Utils.UnlockSurvivalReminder)
                 {

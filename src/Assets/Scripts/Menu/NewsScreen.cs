@@ -204,7 +204,7 @@ namespace Dig{
 							//Check all conditions
 
 							if(newsItem.HideIfJewellerPurchased && Common.Utils.HasJeweller){continue;}
-							if(newsItem.HideIfAdsRemoved && Common.Utils.ShowAds){continue;}
+							if(newsItem.HideIfAdsRemoved && !Common.Utils.ShowAds){continue;}
 							if(non_event_setup && newsItem.LargeAd){continue;}
 							if(!newsItem.IsValidVersion()){continue;}
 							if(newsItem.InGameLink != null && newsItem.InGameLink != string.Empty && !ValidInGameLinks.Contains(newsItem.InGameLink.ToUpper())){continue;}

@@ -220,7 +220,7 @@ namespace Dig
 
                     freezeCounter = 0f;
                     Utils.gameState.ObjectPool.ShowLocalParticleEffect(
-                        Utils.IsBasicTowerType(Type) ? ObjectPoolManager.EffectType.TowerIceShatterSmall : ObjectPoolManager.EffectType.TowerIceShatterLarge, transform.localPosition, 0f);
+                        Utils.IsBasicTowerType(Type) ? ObjectPoolManager.EffectType.Tower_Unfreeze_Small : ObjectPoolManager.EffectType.Tower_Unfreeze_Large, transform.localPosition, 0f);
 
                     Utils.gameAudioManager.PlayGameSound(GameAudioManager.GameSoundEffect.IceShatter);
                 }

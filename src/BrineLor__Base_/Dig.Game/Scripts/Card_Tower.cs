@@ -1,4 +1,5 @@
-using Dig.Common.Utils;
+using Dig.Common;
+using static Dig.Common.Utils;
 using I2.Loc;
 using System;
 using TMPro;

@@ -253,7 +253,7 @@ namespace Dig.Common
 			}
 		}
 
-		public void ShowLocalParticleEffect (EffectType type, Vector3 position, float zlocalIndex)
+		public void ShowLocalParticleEffect (EffectType type, Vector3 position, float zlocalIndex = 0)
 		{
 			ShowParticleEffect (type, position.x, position.y, zlocalIndex, false);
 		}

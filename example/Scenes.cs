@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Example
+{
+	// The scenes the player can load, each built in code.
+	public static partial class Scenes
+	{
+		public static void Register()
+		{
+			Player.RegisterScene("Boot", () => Make.Add<LoaderScript>(Make.Obj("Loader")));
+		}
+	}
+}

@@ -1,0 +1,39 @@
+// Stand-in for the Unify community's Mathfx: interpolation from start to end with ease curves, value running 0..1 (clamped).
+using UnityEngine;
+
+public static class Mathfx
+{
+	// Eases in and out.
+	public static float Hermite(float start, float end, float value)
+	{
+		value = Mathf.Clamp01(value);
+		return Mathf.Lerp(start, end, value * value * (3f - 2f * value));
+	}
+
+	// Eases out: fast at the start, slow at the end.
+	public static float Sinerp(float start, float end, float value)
+	{
+		return Mathf.Lerp(start, end, Mathf.Sin(Mathf.Clamp01(value) * Mathf.PI * 0.5f));
+	}
+
+	// Eases in: slow at the start, fast at the end.
+	public static float Coserp(float start, float end, float value)
+	{
+		return Mathf.Lerp(start, end, 1f - Mathf.Cos(Mathf.Clamp01(value) * Mathf.PI * 0.5f));
+	}
+
+	public static float Lerp(float start, float end, float value)
+	{
+		return Mathf.Lerp(start, end, value);
+	}
+
+	public static Vector3 Vector3Hermite(Vector3 start, Vector3 end, float value)
+	{
+		return new Vector3(Hermite(start.x, end.x, value), Hermite(start.y, end.y, value), Hermite(start.z, end.z, value));
+	}
+
+	public static Vector3 Vector3Sinerp(Vector3 start, Vector3 end, float value)
+	{
+		return new Vector3(Sinerp(start.x, end.x, value), Sinerp(start.y, end.y, value), Sinerp(start.z, end.z, value));
+	}
+}
