@@ -81,13 +81,26 @@ namespace Example
 			StringBuilder screen = new StringBuilder();
 			screen.AppendLine("Scenes: " + string.Join(", ", Player.LoadedScenes));
 			List<Camera> cameras = Player.ActiveObjects().Select(o => o.GetComponent<Camera>()).Where(c => c != null && c.enabled).ToList();
+			// Objects that look alike (a row of dirt tiles) are one line with their count
+			List<string> lines = new List<string>();
+			Dictionary<string, int> counts = new Dictionary<string, int>();
 			foreach (GameObject go in Player.ActiveObjects())
 			{
 				string shown = Shown(go);
 				if (shown != null && cameras.Any(c => InView(c, go.transform.position)))
 				{
-					screen.AppendLine("  " + go.name + ": " + shown);
+					string line = go.name + ": " + shown;
+					if (!counts.ContainsKey(line))
+					{
+						lines.Add(line);
+						counts[line] = 0;
+					}
+					counts[line]++;
 				}
+			}
+			foreach (string line in lines)
+			{
+				screen.AppendLine("  " + line + (counts[line] > 1 ? " x" + counts[line] : ""));
 			}
 			return screen.ToString();
 		}

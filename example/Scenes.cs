@@ -8,6 +8,11 @@ namespace Example
 		public static void Register()
 		{
 			Player.RegisterScene("Boot", () => Make.Add<LoaderScript>(Make.Obj("Loader")));
+			Player.RegisterScene("SplashScene", SplashScene);
+			Player.RegisterScene("MenuScene", MenuScene);
+			Player.RegisterScene("MenuPreScene", MenuPreScene);
+			Player.RegisterScene("GamePreScene", GamePreScene);
+			Player.RegisterScene("GameScene", GameScene);
 		}
 	}
 }

@@ -146,6 +146,7 @@ namespace UnityEngine
 			CurrentScene = null;
 			Time.Reset();
 			Input.Reset();
+			Social.Reset();
 		}
 
 		internal static void Register(GameObject go)
@@ -296,20 +297,33 @@ namespace UnityEngine
 			Console.WriteLine(e.StackTrace);
 		}
 
-		// Awake for every component not yet awake on a live, active object.
+		// Awake for every component not yet awake on a live, active object, in creation order.
 		static void AwakePending()
 		{
 			for (int i = 0; i < components.Count; i++)
 			{
-				Component c = components[i];
-				if (!c.awoken && Alive(c))
+				Awaken(components[i]);
+			}
+		}
+
+		static void Awaken(Component c)
+		{
+			if (!c.awoken && Alive(c))
+			{
+				c.awoken = true;
+				if (c is MonoBehaviour)
 				{
-					c.awoken = true;
-					if (c is MonoBehaviour)
-					{
-						Invoke(c, "Awake");
-					}
+					Invoke(c, "Awake");
 				}
+			}
+		}
+
+		// Outside a build, only what was just added, activated or instantiated wakes.
+		static void AwakeHierarchy(GameObject go)
+		{
+			foreach (Component c in go.GetComponentsInChildren<Component>(true))
+			{
+				Awaken(c);
 			}
 		}
 
@@ -317,7 +331,7 @@ namespace UnityEngine
 		{
 			if (building == 0)
 			{
-				AwakePending();
+				Awaken(c);
 			}
 		}
 
@@ -325,7 +339,7 @@ namespace UnityEngine
 		{
 			if (building == 0 && go.IsLive)
 			{
-				AwakePending();
+				AwakeHierarchy(go);
 			}
 		}
 
@@ -493,17 +507,18 @@ namespace UnityEngine
 			{
 				DestroyNow(child.gameObject);
 			}
-			foreach (Component c in go.components.ToArray())
-			{
-				DestroyComponent(c);
-			}
-			go.destroyed = true;
+			// Out of the lists while still alive: List.Remove compares with Equals, and destroyed objects all equal null
 			Transform parent = go.transform.parent;
 			if ((object)parent != null)
 			{
 				parent.children.Remove(go.transform);
 			}
 			objects.Remove(go);
+			foreach (Component c in go.components.ToArray())
+			{
+				DestroyComponent(c);
+			}
+			go.destroyed = true;
 		}
 
 		static void DestroyComponent(Component c)
@@ -512,12 +527,12 @@ namespace UnityEngine
 			{
 				Invoke(c, "OnDestroy");
 			}
-			c.destroyed = true;
 			components.Remove(c);
 			if (!(c is Transform))
 			{
 				c.owner.components.Remove(c);
 			}
+			c.destroyed = true;
 			foreach (Coroutine co in coroutines)
 			{
 				if (co.owner == c || co.owner.destroyed)
@@ -551,7 +566,7 @@ namespace UnityEngine
 			building--;
 			if (building == 0)
 			{
-				AwakePending();
+				AwakeHierarchy(clone);
 			}
 			return map[original];
 		}

@@ -22,7 +22,15 @@ namespace UnityEngine
 		internal static Dictionary<string, long> Scores = new Dictionary<string, long>();
 		static Dictionary<string, double> achievements = new Dictionary<string, double>();
 
-		public static ILocalUser localUser { get; } = new LocalUser();
+		public static ILocalUser localUser { get; private set; } = new LocalUser();
+
+		// A fresh player (Player.Reset): signed out, nothing reported.
+		internal static void Reset()
+		{
+			localUser = new LocalUser();
+			Scores.Clear();
+			achievements.Clear();
+		}
 
 		public static void ReportScore(long score, string board, Action<bool> callback)
 		{

@@ -23,10 +23,17 @@ namespace UnityEngine
 			set { position_local = value; }
 		}
 
+		// Kept in [0, 360) as Unity gives them back
 		public Vector3 localEulerAngles
 		{
 			get { return euler_local; }
-			set { euler_local = value; }
+			set { euler_local = new Vector3(Degrees(value.x), Degrees(value.y), Degrees(value.z)); }
+		}
+
+		static float Degrees(float angle)
+		{
+			angle %= 360f;
+			return angle < 0f ? angle + 360f : angle;
 		}
 
 		public Vector3 localScale
@@ -109,7 +116,7 @@ namespace UnityEngine
 				position = worldPosition;
 				Vector3 ps = newParent == null ? Vector3.one : newParent.lossyScale;
 				scale_local = new Vector3(Divide(worldScale.x, ps.x), Divide(worldScale.y, ps.y), Divide(worldScale.z, ps.z));
-				euler_local.z = worldAngle - (newParent == null ? 0f : newParent.WorldAngle);
+				euler_local.z = Degrees(worldAngle - (newParent == null ? 0f : newParent.WorldAngle));
 			}
 			Player.OnReparented(gameObject, wasActive, wasLive);
 		}
@@ -140,7 +147,7 @@ namespace UnityEngine
 
 		public void Rotate(Vector3 eulers)
 		{
-			euler_local += eulers;
+			localEulerAngles = euler_local + eulers;
 		}
 
 		public void Rotate(float xAngle, float yAngle, float zAngle)
