@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Dig;
 using Dig.Common;
 using UnityEngine;
@@ -13,72 +12,7 @@ namespace Tests
 	{
 		public GameJobTests()
 		{
-			Utils.SetSelectedCastle(0);
-
-			// The first-find screens (resources, new enemies) pause the game until closed: seen
-			foreach (FieldInfo f in typeof(PlayerSave).GetFields())
-			{
-				if (f.FieldType == typeof(bool) && f.Name.StartsWith("Seen") && !f.Name.Contains("Tip"))
-				{
-					f.SetValue(Utils.playerSave, true);
-				}
-			}
-		}
-
-		// The menu's way into a level (MenuScreen.LoadLevel); the camera comes up and the HUD slides in.
-		static void EnterLevel(int level)
-		{
-			WaitFor(() => Player.LoadedScenes.Contains("MenuScene"), 10f);
-			Utils.ActiveLevelNumber = level;
-			Application.LoadLevel("GamePreScene");
-			Wait(6f);
-		}
-
-		// A level played before (no startup tutorial)
-		static void StartLevel(int level)
-		{
-			Utils.playerSave.LevelData[level].Unlocked = true;
-			Utils.playerSave.LevelData[level].Stars = Math.Max(1, Utils.playerSave.LevelData[level].Stars);
-			EnterLevel(level);
-		}
-
-		static GameState State
-		{
-			get { return Utils.gameState; }
-		}
-
-		static GroundTileScript Tile(int x, int y)
-		{
-			return Example.Host.Find("GroundTile_" + y + "_" + x).GetComponent<GroundTileScript>();
-		}
-
-		// Digs a side as soon as the spawn point offers it (the portal closes when a wave has come out); out of dig
-		// mode (a tile was selected) the dig mode button brings the arrows back.
-		static void Dig(params string[] sides)
-		{
-			foreach (string side in sides)
-			{
-				string arrow = "Dig" + side + "Button";
-				WaitFor(() => Active(arrow) || Active("DigModeButton"), 60f);
-				if (!Active(arrow))
-				{
-					Tap("DigModeButton");
-					Wait(0.3f);
-				}
-				Tap(arrow);
-				Wait(0.5f);
-			}
-		}
-
-		// Two taps: the card, then the build.
-		static void Build(int x, int y, string button)
-		{
-			Tap("GroundTile_" + y + "_" + x);
-			Wait(0.5f);
-			Tap(button);
-			Wait(0.3f);
-			Tap(button);
-			Wait(0.5f);
+			SeenFirstFinds();
 		}
 
 		static int EnemiesKilled

@@ -25,12 +25,6 @@ namespace TMPro
 			set { colorValue = value; }
 		}
 
-		public float fontSize
-		{
-			get { return fontSizeValue; }
-			set { fontSizeValue = value; }
-		}
-
 		// Centred on the object: a character is half the font size wide, a line 1.2 font sizes high; rich-text tags take no room.
 		public Bounds bounds
 		{

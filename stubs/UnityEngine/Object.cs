@@ -339,11 +339,6 @@ namespace UnityEngine
 			get { return isEnabled; }
 			set { isEnabled = value; }
 		}
-
-		public bool isActiveAndEnabled
-		{
-			get { return isEnabled && owner.activeInHierarchy; }
-		}
 	}
 
 	public class MonoBehaviour : Behaviour

@@ -53,8 +53,6 @@ namespace UnityEngine
 			get { return parentTransform == null ? this : parentTransform.root; }
 		}
 
-		public int childCount { get { return children.Count; } }
-
 		// World z rotation in degrees (rotation about x and y is not modelled).
 		internal float WorldAngle
 		{

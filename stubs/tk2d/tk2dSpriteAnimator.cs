@@ -20,11 +20,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
 	[SerializeField]
 	private bool paused;
 
-	public tk2dSpriteAnimationClip CurrentClip
-	{
-		get { return currentClip; }
-	}
-
 	public float ClipFps
 	{
 		get { return clipFps; }
