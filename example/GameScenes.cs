@@ -764,13 +764,24 @@ namespace Example
 			return Make.Prefab("Prefab_BossProjectile", go => Make.Fill(Make.Add<BossProjectile>(go)));
 		}
 
-		// The credits after the final boss: a background button to skip, and a continue button pinned to the screen
+		// The credits after the final boss: a background button to skip, the two lines and the credits on the parent that
+		// scrolls up (the last credit reaches mid-screen as they fade out), and a continue button pinned to the screen
 		static GameObject GameCompletePrefab()
 		{
 			return Make.Prefab("Prefab_GameCompleteScreen", go =>
 			{
 				GameCompleteScript complete = Make.Add<GameCompleteScript>(go);
 				Make.Set(complete, "Background", Make.Child<tk2dSlicedSprite>("Background", go.transform, 0f, 0f, 0.1f));
+				GameObject scroll = Make.Obj("TextScrollParent", go.transform);
+				Make.Set(complete, "TextScrollParent", scroll);
+				Make.Set(complete, "FadeText1Label", LabelAt("FadeText1Label", scroll.transform, 0f, 60f));
+				Make.Set(complete, "FadeText2Label", LabelAt("FadeText2Label", scroll.transform, 0f, -60f));
+				Make.Set(complete, "CreditsLabels", new[]
+				{
+					LabelAt("CreditsLabels0", scroll.transform, 0f, -600f),
+					LabelAt("CreditsLabels1", scroll.transform, 0f, -1100f),
+					LabelAt("CreditsLabels2", scroll.transform, 0f, -1600f)
+				});
 				GameObject skip = Make.ClickableAt("GameCompleteBackground", go.transform, -150f, 0f);
 				Make.Add<tk2dSprite>(skip);
 				Make.Set(complete, "BackgroundButton", Make.Add<tk2dButton>(skip));
@@ -780,7 +791,6 @@ namespace Example
 				Make.Add<tk2dSlicedSprite>(next);
 				Make.Set(complete, "ContinueButton", Make.Add<tk2dButton>(next));
 				Make.Set(complete, "ContinueButtonLabel", TermAt("ContinueButtonLabel", next.transform));
-				Make.Set(complete, "CreditsLabels", new TextMeshPro[3]);
 				Make.Fill(complete);
 			});
 		}

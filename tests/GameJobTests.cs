@@ -343,6 +343,80 @@ namespace Tests
 		}
 
 		[Fact]
+		public void FinalBossEndsTheGameWithCredits()
+		{
+			// A player with diamonds to spare holds level 60 with items alone: whenever enemies are out, a freeze, a
+			// fireball and a missile down the tunnel (each as its cooldown allows), and repairs for the castle.
+			void Holding(Func<bool> done, float seconds)
+			{
+				for (float t = 0f; !done(); t += 0.25f)
+				{
+					Assert.True(t < seconds);
+					if (State.ActiveEnemies.Count > 0)
+					{
+						UseItem("Item_Freeze");
+						UseItem("Item_Fireball");
+						UseItem("Item_Missile");
+					}
+					if (State.TowersRemaining < State.TowersRemainingMax)
+					{
+						UseItem("Item_Repair");
+					}
+					Wait(0.25f);
+				}
+			}
+
+			Utils.AddDiamonds(100000, false);
+			Utils.playerSave.LevelData[60].Unlocked = true;
+			EnterLevel(60);
+			Tap("GameMenu_SpeedButton");
+			// Around the stones down the 21 rows, a wave every third row, and into the cavern
+			foreach (string side in new[] { "South", "South", "West", "South", "South", "South", "South", "South", "West", "South", "South", "South", "East", "South", "South", "South", "South", "South", "East", "South", "South", "South", "South", "South", "South" })
+			{
+				Holding(() => Active("Dig" + side + "Button") || Active("DigModeButton"), 60f);
+				Dig(side);
+			}
+			Assert.True(State.BossTileDug);
+
+			// The final wave brings the final boss, whom the game keeps; killing him ends the game
+			Holding(() => State.FinalBoss != null, 30f);
+			EnemyScript boss = State.FinalBoss;
+			Assert.Equal(Utils.EnemyType.FinalBoss, boss.Data.Type);
+			Holding(() => State.EndState == GameState.EndGameState.BossKilled, 90f);
+			Assert.True(boss.Data.Health <= 0);
+
+			// Instead of the victory screen, the credits: the screen darkens and two lines fade in...
+			WaitFor(() => Active("Prefab_GameCompleteScreen(Clone)"), 5f);
+			Assert.False(Active("VS_MainMenu"));
+			Assert.False(Active("ContinueButton"));
+			// ...then the HUD goes, the credits fade in and scroll up while the camera climbs from the cavern to the
+			// castle under the first chapter's sky
+			WaitFor(() => !Active("Item_Missile"), 20f);
+			TMPro.TextMeshPro credit = Find<TMPro.TextMeshPro>("CreditsLabels0");
+			float creditY = credit.transform.position.y;
+			float cameraY = CameraY;
+			Wait(2f);
+			Assert.Equal(1f, Find<TMPro.TextMeshPro>("FadeText2Label").color.a);
+			Assert.InRange(credit.color.a, 0.1f, 1f);
+			Assert.True(credit.transform.position.y > creditY + 50f);
+			Assert.True(CameraY > cameraY + 100f);
+			Assert.DoesNotContain("GameMenu_PauseButton", Screen());
+			Assert.Equal("Background_Sky_1", Find<tk2dBaseSprite>("Sky").GetCurrentSpriteDef().name);
+
+			// A tap on the credits offers to skip them; skipped, they give way to the victory screen, and the win is saved
+			Tap("GameCompleteBackground");
+			Assert.Contains("ContinueButtonLabel: \"Skip\"", Screen());
+			Tap("ContinueButton");
+			Wait(1f);
+			Assert.False(Active("Prefab_GameCompleteScreen(Clone)"));
+			Assert.True(Active("VS_MainMenu"));
+			Assert.False(Active("VS_Restart"));
+			Assert.Equal(1, Utils.playerSave.LevelData[60].Attempts_Success);
+			Assert.InRange(Utils.playerSave.LevelData[60].Stars, 1, 3);
+			Assert.True(Utils.playerSave.LevelData[61].Unlocked);
+		}
+
+		[Fact]
 		public void SpeedMode()
 		{
 			StartLevel(1);

@@ -28,7 +28,7 @@ namespace Tests
 			Utils.ShowAds = true;
 			Utils.delayAdd = true;
 			Utils.HasJeweller = Utils.HasCastle1 = Utils.HasCastle2 = Utils.HasCastle3 = false;
-			Utils.UnlockChapter2 = Utils.UnlockSurvival = false;
+			Utils.UnlockChapter2 = Utils.UnlockChapter3 = Utils.UnlockChapter4 = Utils.UnlockChapter5 = Utils.UnlockSurvival = Utils.UnlockSurvivalReminder = false;
 			Utils.currentLevelOriginalData = null;
 			Utils.newsItems = Utils.newsOrder = null;
 			Utils.LastGameOverTipsShown.Clear();

@@ -145,6 +145,23 @@ namespace UnityEngine
 			get { return !destroyed && !transform.root.gameObject.isTemplate; }
 		}
 
+		// Live and active in the hierarchy, worked out again only when some object's state or place has changed.
+		int checkedAt = -1;
+		bool activeAndLive;
+
+		internal bool ActiveAndLive
+		{
+			get
+			{
+				if (checkedAt != Player.HierarchyVersion)
+				{
+					activeAndLive = IsLive && activeInHierarchy;
+					checkedAt = Player.HierarchyVersion;
+				}
+				return activeAndLive;
+			}
+		}
+
 		public void SetActive(bool value)
 		{
 			if (activeSelfValue == value)
@@ -153,6 +170,7 @@ namespace UnityEngine
 			}
 			bool wasActive = activeInHierarchy;
 			activeSelfValue = value;
+			Player.HierarchyVersion++;
 			if (wasActive && !activeInHierarchy)
 			{
 				Player.OnDeactivated(this);

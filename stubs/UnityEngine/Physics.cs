@@ -210,31 +210,36 @@ namespace UnityEngine
 		internal static void Step()
 		{
 			float dt = Time.fixedDeltaTime * Time.timeScale;
-			List<Collider2D> colliders = new List<Collider2D>();
-			foreach (GameObject go in Player.ActiveObjects())
+			foreach (Rigidbody2D body in Player.LiveComponents<Rigidbody2D>())
 			{
-				Rigidbody2D body = go.GetComponent<Rigidbody2D>();
-				if (body != null && !body.isKinematic)
+				if (!body.isKinematic)
 				{
 					body.velocity += gravity * (body.gravityScale * dt);
-					go.transform.position += (Vector3)(body.velocity * dt);
-					go.transform.localEulerAngles += new Vector3(0f, 0f, body.angularVelocity * dt);
-				}
-				foreach (Collider2D c in go.GetComponents<Collider2D>())
-				{
-					if (c.enabled)
-					{
-						colliders.Add(c);
-					}
+					body.transform.position += (Vector3)(body.velocity * dt);
+					body.transform.localEulerAngles += new Vector3(0f, 0f, body.angularVelocity * dt);
 				}
 			}
+
+			// Sweep along x: only colliders whose x extents meet can touch
+			List<Collider2D> colliders = Player.LiveComponents<Collider2D>().FindAll(c => c.enabled);
+			Dictionary<Collider2D, Vector2> centres = new Dictionary<Collider2D, Vector2>();
+			Dictionary<Collider2D, float> reach = new Dictionary<Collider2D, float>();
+			foreach (Collider2D c in colliders)
+			{
+				centres[c] = c.WorldCenter;
+				reach[c] = c is CircleCollider2D circle ? circle.radius * circle.Scale : c is BoxCollider2D box ? box.HalfSize.x : 0f;
+			}
+			colliders.Sort((a, b) => (centres[a].x - reach[a]).CompareTo(centres[b].x - reach[b]));
+
 			HashSet<long> touching = new HashSet<long>();
 			List<KeyValuePair<Collider2D, Collider2D>> entered = new List<KeyValuePair<Collider2D, Collider2D>>();
 			for (int i = 0; i < colliders.Count; i++)
 			{
-				for (int j = i + 1; j < colliders.Count; j++)
+				Collider2D a = colliders[i];
+				float right = centres[a].x + reach[a];
+				for (int j = i + 1; j < colliders.Count && centres[colliders[j]].x - reach[colliders[j]] <= right; j++)
 				{
-					Collider2D a = colliders[i], b = colliders[j];
+					Collider2D b = colliders[j];
 					if ((a.isTrigger || b.isTrigger) && a.gameObject != b.gameObject && Overlap(a, b))
 					{
 						long key = Key(a, b);

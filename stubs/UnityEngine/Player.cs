@@ -55,6 +55,9 @@ namespace UnityEngine
 
 		internal static string CurrentScene { get; private set; }
 
+		// Changes whenever an object is activated, deactivated, moved in the hierarchy, made a template or destroyed.
+		internal static int HierarchyVersion;
+
 		public static void RegisterScene(string name, Action build)
 		{
 			sceneBuilders[name] = build;
@@ -83,6 +86,7 @@ namespace UnityEngine
 		{
 			GameObject go = new GameObject(name);
 			go.isTemplate = true;
+			HierarchyVersion++;
 			return go;
 		}
 
@@ -159,11 +163,25 @@ namespace UnityEngine
 			components.Add(c);
 		}
 
+		// The enabled-or-not components of type T on live, active objects (for the physics step).
+		internal static List<T> LiveComponents<T>() where T : Component
+		{
+			List<T> found = new List<T>();
+			foreach (Component c in components)
+			{
+				if (c is T t && Alive(c))
+				{
+					found.Add(t);
+				}
+			}
+			return found;
+		}
+
 		public static IEnumerable<GameObject> ActiveObjects()
 		{
 			foreach (GameObject go in objects.ToArray())
 			{
-				if (go.IsLive && go.activeInHierarchy)
+				if (go.ActiveAndLive)
 				{
 					yield return go;
 				}
@@ -203,7 +221,7 @@ namespace UnityEngine
 
 		static bool Alive(Component c)
 		{
-			return !c.destroyed && c.owner.IsLive && c.owner.activeInHierarchy;
+			return !c.destroyed && c.owner.ActiveAndLive;
 		}
 
 		static void StartPass()
@@ -235,7 +253,7 @@ namespace UnityEngine
 
 		internal static void SendTrigger(Collider2D self, Collider2D other, string message)
 		{
-			if (self.destroyed || !self.owner.IsLive || !self.owner.activeInHierarchy)
+			if (self.destroyed || !self.owner.ActiveAndLive)
 			{
 				return;
 			}
@@ -519,6 +537,7 @@ namespace UnityEngine
 				DestroyComponent(c);
 			}
 			go.destroyed = true;
+			HierarchyVersion++;
 		}
 
 		static void DestroyComponent(Component c)

@@ -105,6 +105,7 @@ namespace UnityEngine
 				parentTransform.children.Remove(this);
 			}
 			parentTransform = newParent;
+			Player.HierarchyVersion++;
 			if (newParent != null)
 			{
 				newParent.children.Add(this);
