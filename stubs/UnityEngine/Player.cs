@@ -208,17 +208,6 @@ namespace UnityEngine
 			ProcessLoads();
 		}
 
-		public static void SendApplicationPause(bool paused)
-		{
-			foreach (Component c in components.ToArray())
-			{
-				if (c is MonoBehaviour && c.awoken && Alive(c))
-				{
-					Invoke(c, "OnApplicationPause", 1, paused);
-				}
-			}
-		}
-
 		static bool Alive(Component c)
 		{
 			return !c.destroyed && c.owner.ActiveAndLive;
