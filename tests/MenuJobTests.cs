@@ -303,8 +303,13 @@ namespace Tests
 			Tap("TS_Settings");
 			Wait(0.5f);
 			Assert.Contains("Settings_Language_French: [Menu_Button_Blue]", Screen());
-			Tap("Settings_Language_English");
-			Assert.Equal(Utils.LANG_ENGLISH, I2.Loc.LocalizationManager.CurrentLanguage);
+			Tap("Settings_Close");
+			Wait(1f);
+			Tap("TS_StartButton");
+			Wait(1f);
+			Tap("MM_Help");
+			Wait(1f);
+			Assert.Contains("\"Encyclopédie\"", Screen());
 		}
 
 		[Fact]

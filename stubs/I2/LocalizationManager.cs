@@ -14,19 +14,14 @@ namespace I2.Loc
 		// Language names from the source's header, and each term's row (the term, then one text a language).
 		private static List<string> languages;
 		private static Dictionary<string, string[]> terms;
-		private static string currentLanguage;
 
 		// A language name (Utils.LANG_*); the source's first language until one is chosen. Changing it re-localises every live Localize.
 		public static string CurrentLanguage
 		{
 			get
 			{
-				if (currentLanguage == null)
-				{
-					LoadSource();
-					currentLanguage = PlayerPrefs.HasKey(LanguageKey) ? PlayerPrefs.GetString(LanguageKey) : languages[0];
-				}
-				return currentLanguage;
+				LoadSource();
+				return PlayerPrefs.HasKey(LanguageKey) ? PlayerPrefs.GetString(LanguageKey) : languages[0];
 			}
 			set
 			{
@@ -34,7 +29,6 @@ namespace I2.Loc
 				{
 					return;
 				}
-				currentLanguage = value;
 				PlayerPrefs.SetString(LanguageKey, value);
 				Localize.LocalizeAll();
 			}
