@@ -431,6 +431,13 @@ namespace Tests
 			float y = enemy.transform.position.y;
 			Wait(1f);
 			Assert.InRange(enemy.transform.position.y - y, 50f, 70f);
+
+			// Tapped again, the normal pace
+			Tap("GameMenu_SpeedButton");
+			Assert.False(State.speedMode);
+			y = enemy.transform.position.y;
+			Wait(1f);
+			Assert.InRange(enemy.transform.position.y - y, 25f, 35f);
 		}
 
 		[Fact]
@@ -580,9 +587,14 @@ namespace Tests
 		[Fact]
 		public void CastleArtAndTheSheep()
 		{
-			Utils.SetHasCastle1(true);
-			Utils.SetSelectedCastle(1);
-			Utils.ShowAds = false;
+			// The castle bought: the menu's shop takes the purchase, and a restore sets the licences from the store
+			// (castle 1 kept as chosen, ads off)
+			Unibiller.TestMarkPurchased("com.selrivik.castle1");
+			Title();
+			Tap("TS_Settings");
+			Wait(0.5f);
+			Tap("Settings_RestorePurchases");
+			Wait(0.5f);
 			StartLevel(1);
 
 			string screen = Screen();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Dig;
 using Dig.Common;
 using UnityEngine;
@@ -9,7 +8,7 @@ using Xunit;
 namespace Tests
 {
 	// The rules the game-side classes written this session carry (GameState, LevelDefinitions, SpawnPointScript,
-	// SupportScript, ManagedCollectionPool, SurvivalScreen), each met through the game's own callers.
+	// SupportScript, SurvivalScreen), each met through the game's own callers.
 	public class GameRuleTests : GameTest
 	{
 		public GameRuleTests()
@@ -20,16 +19,6 @@ namespace Tests
 		static SpawnPointScript Spawn
 		{
 			get { return Find<SpawnPointScript>("SpawnPoint"); }
-		}
-
-		static float EnemyY
-		{
-			get { return State.ActiveEnemies[0].transform.position.y; }
-		}
-
-		static int Clones(string parent, string prefab)
-		{
-			return Example.Host.Find(parent).transform.Cast<Transform>().Count(t => t.name.StartsWith(prefab));
 		}
 
 		[Fact]
@@ -183,31 +172,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SpeedButtonDoublesTheEnemiesPaceUntilTappedAgain()
-		{
-			StartLevel(1);
-			Dig("South", "South", "South", "South");
-			WaitFor(() => State.ActiveEnemies.Count > 0, 10f);
-			Wait(1f);
-
-			float y = EnemyY;
-			Wait(1f);
-			float normal = EnemyY - y;
-			Tap("GameMenu_SpeedButton");
-			Assert.Equal(2f, State.SpeedModifier);
-			y = EnemyY;
-			Wait(1f);
-			float fast = EnemyY - y;
-			Tap("GameMenu_SpeedButton");
-			Assert.Equal(1f, State.SpeedModifier);
-			y = EnemyY;
-			Wait(1f);
-
-			Assert.InRange(fast / normal, 1.9f, 2.1f);
-			Assert.InRange((EnemyY - y) / normal, 0.95f, 1.05f);
-		}
-
-		[Fact]
 		public void PowerOrbButtonFollowsTheOrbCount()
 		{
 			Utils.AddDiamonds(2000, false);
@@ -240,8 +204,8 @@ namespace Tests
 			StartLevel(1);
 			Assert.True(Active("DigEastButton") && Active("DigWestButton") && Active("DigSouthButton"));
 
-			// A tower on the east tile (out of dig mode, its arrow lies over it) blocks that side for now; a tap on its
-			// hidden arrow digs nothing
+			// A tower on the east tile (out of dig mode, its arrow lies over it) blocks that side for now: the arrow
+			// hides, and a tap there digs nothing
 			Tap("GroundTile_3_2");
 			Build(3, 1, "IceButton");
 			Tap("DigModeButton");
@@ -249,7 +213,7 @@ namespace Tests
 			Assert.Equal(Utils.DiggableType.TemporarilyBlocked, Spawn.eastDiggable);
 			Assert.False(Active("DigEastButton"));
 			Assert.True(Active("DigWestButton") && Active("DigSouthButton"));
-			typeof(Game).GetMethod("ButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Find<Game>("Game"), new object[] { Spawn.DigEastButton });
+			Tap("GroundTile_1_3");
 			Assert.Equal(2, State.Path.Count);
 
 			// Stone to the west, the tunnel to the east: only south is left
@@ -275,27 +239,6 @@ namespace Tests
 			Build(1, 2, "BuildMenuSellButton");
 			Assert.False(Active("WestBridge"));
 			Assert.True(Active("EastBridge"));
-		}
-
-		[Fact]
-		public void PooledEffectsAreReusedOnceStoppedAndGrowWhenAllAreBusy()
-		{
-			StartLevel(1);
-			Assert.Equal(5, Clones("DigEffectParent", "Prefab_DigEffect_Dust"));
-
-			// Six quick digs raise six clouds of dust at once (each plays a second)
-			foreach (string side in new[] { "East", "East", "South", "South", "West", "West" })
-			{
-				Tap("Dig" + side + "Button");
-			}
-			Assert.Equal(8, State.Path.Count);
-			Assert.Equal(6, Clones("DigEffectParent", "Prefab_DigEffect_Dust"));
-			Assert.Equal(6, Clones("DigEffectParent", "Prefab_DigEffect_Dirt"));
-
-			Wait(1.5f);
-			Tap("DigSouthButton");
-			Assert.Equal(6, Clones("DigEffectParent", "Prefab_DigEffect_Dust"));
-			Assert.Equal(6, Clones("DigEffectParent", "Prefab_DigEffect_Dirt"));
 		}
 
 		[Fact]

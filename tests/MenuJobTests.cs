@@ -254,8 +254,6 @@ namespace Tests
 			// bought before this install
 			Unibiller.TestMarkPurchased("com.selrivik.jeweller");
 			Utils.playerData = new PlayerData();
-			Utils.HasJeweller = false;
-			Utils.ShowAds = true;
 			Title();
 			Tap("TS_Settings");
 			Wait(0.5f);
@@ -263,8 +261,6 @@ namespace Tests
 			Wait(0.5f);
 			Assert.True(Utils.HasJeweller);
 			Assert.Contains("ResultGeneralTitle: \"" + I2.Loc.LocalizationManager.GetTermTranslation("Shop/RestoredTitle"), Screen());
-			Utils.HasJeweller = false;
-			Utils.ShowAds = true;
 		}
 
 		[Fact]

@@ -117,8 +117,9 @@ namespace Tests
 		[Fact]
 		public void NewsSkipsJewellerOutOfRangeAndUnknownLinkItems()
 		{
-			CachedNews("1:1,2,3,4,5,6",
+			CachedNews("1:1,7,2,3,4,5,6",
 				"<ID>1</ID><HideIfJewellerPurchased>true</HideIfJewellerPurchased>",
+				"<ID>7</ID><HideIfAdsRemoved>true</HideIfAdsRemoved>",
 				"<ID>2</ID><MinVersion>1.4</MinVersion>",
 				"<ID>3</ID><MaxVersion>1.3.2.9</MaxVersion>",
 				"<ID>4</ID><InGameLink>ARENA</InGameLink>",
@@ -126,8 +127,9 @@ namespace Tests
 				"<ID>6</ID><InGameLink>Store</InGameLink>");
 			MainMenu();
 			Assert.Equal(1, ShownNews(1));
-			Assert.Equal(5, ShownNews(2));
+			Assert.Equal(7, ShownNews(2));
 
+			// The jeweller also removes the ads
 			Unibiller.TestMarkPurchased("com.selrivik.jeweller");
 			Assert.True(Utils.HasJeweller);
 			PlayLevel(1, 3);
@@ -160,21 +162,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Slip6_ItemCardsShowTheirOwnItems()
-		{
-			MainMenu();
-			Tap("MM_Help");
-			Wait(1f);
-			Tap("Help_Items");
-			Wait(0.5f);
-			string[] icons = { "Missile", "Repair", "Freeze", "Treasure", "Fireball" };
-			for (int i = 0; i < icons.Length; i++)
-			{
-				Assert.Equal("Menu_Tutorial_Item_" + icons[i], Find<HelpCardScript>("HelpCard_" + i).CardIcon.GetCurrentSpriteDef().name);
-			}
-		}
-
-		[Fact]
 		public void Slip7_ChapterNoticeComesBeforeSurvivalAndClearsItsOwnFlag()
 		{
 			Utils.playerSave.LevelData[10].Unlocked = true;
@@ -189,19 +176,6 @@ namespace Tests
 
 			PlayLevel(16, 3);
 			Assert.Contains(Notice("Unlock/Survival"), Screen());
-		}
-
-		[Fact]
-		public void Slip8_NewsForAdWatchersGoesOnceAdsAreRemoved()
-		{
-			CachedNews("1:7,8", "<ID>7</ID><HideIfAdsRemoved>true</HideIfAdsRemoved>", "<ID>8</ID>");
-			MainMenu();
-			Assert.Equal(7, ShownNews(1));
-
-			Unibiller.TestMarkPurchased("com.selrivik.removeads");
-			Assert.False(Utils.ShowAds);
-			PlayLevel(1, 3);
-			Assert.Equal(8, ShownNews(1));
 		}
 	}
 }

@@ -66,6 +66,12 @@ public static class Unibiller
 		return count;
 	}
 
+	// A fresh player (Player.Reset): nothing owned.
+	internal static void Reset()
+	{
+		purchaseCounts.Clear();
+	}
+
 	// No store here takes payment, so the purchase fails.
 	public static void initiatePurchase(PurchasableItem purchasable, string developerPayload)
 	{

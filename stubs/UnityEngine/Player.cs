@@ -151,6 +151,7 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			Social.Reset();
+			Unibiller.Reset();
 		}
 
 		internal static void Register(GameObject go)

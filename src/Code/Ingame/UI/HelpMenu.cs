@@ -227,7 +227,7 @@ namespace Dig
 		public void RefreshItemCards()
 		{
 			ItemHelpCards[0].Setup(0, Common.Utils.ItemType.Missile);
-			ItemHelpCards[1].Setup(1, Common.Utils.ItemType.RepairEarth);
+			ItemHelpCards[1].Setup(1, Common.Utils.ItemType.PowerOrb);
 			ItemHelpCards[2].Setup(2, Common.Utils.ItemType.Freeze);
 			ItemHelpCards[3].Setup(3, Common.Utils.ItemType.TreasureChest);
 			ItemHelpCards[4].Setup(4, Common.Utils.ItemType.Fireball);

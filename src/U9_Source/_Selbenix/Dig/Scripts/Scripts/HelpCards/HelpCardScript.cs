@@ -119,10 +119,10 @@ namespace Dig
             switch (itemType)
             {
                 case ItemType.Missile: itemDef = ItemDefinitions.GetItemDefinition(0); break;
-                case ItemType.RepairEarth: itemDef = ItemDefinitions.GetItemDefinition(4); break;
-                case ItemType.Freeze: itemDef = ItemDefinitions.GetItemDefinition(1); break;
+                case ItemType.PowerOrb: itemDef = ItemDefinitions.GetItemDefinition(1); break;
+                case ItemType.Freeze: itemDef = ItemDefinitions.GetItemDefinition(2); break;
                 case ItemType.TreasureChest: itemDef = ItemDefinitions.GetItemDefinition(3); break;
-                case ItemType.Fireball: itemDef = ItemDefinitions.GetItemDefinition(2); break;
+                case ItemType.Fireball: itemDef = ItemDefinitions.GetItemDefinition(4); break;
             }
 
             if (itemDef != null)
