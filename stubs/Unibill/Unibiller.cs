@@ -84,7 +84,7 @@ public static class Unibiller
 
 	public static void restoreTransactions()
 	{
-		Console.WriteLine("Unibill: no purchases to restore");
+		Console.WriteLine("Unibill: restoring " + purchaseCounts.Count + " products bought");
 		if (onTransactionsRestored != null)
 		{
 			onTransactionsRestored(true);
