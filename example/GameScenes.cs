@@ -11,6 +11,8 @@ namespace Example
 	// The world (tiles, spawn point, boss cavern, build menu, enemies, towers, effects) shares one frame at the origin;
 	// the interface rides on the camera. Game picks with a ray on the GUIButton, GameButton and GroundTiles layers and
 	// takes the nearest box: the interface sits nearest the camera, then the build menu, the dig buttons and the tiles.
+	// The interface's boxes all reach the camera, and of those the ray takes the first made: so the popups and cards over
+	// play are made before the HUD, each with a box across the screen (Cover) made after its own buttons.
 	// A tap on a tile or a dig button aims at a tile centre (x 0, ±100, ±200), so the interface buttons that show
 	// during play stand at x ±50, ±150 and ±250, and the build menu's buttons 25 or 70 off the tile's centre.
 	public static partial class Scenes
@@ -59,8 +61,12 @@ namespace Example
 			SpawnPoint(world.transform);
 			BossTile(world.transform);
 			BuildMenu(world.transform);
-			ItemBarScript itemBar = ItemBar(ui);
 			TutorialScreens(ui);
+			game.PauseScreen = PauseScreen(ui);
+			game.VictoryScreen = VictoryScreen(ui);
+			game.DefeatScreen = DefeatScreen(ui);
+			game.SurvivalScreen = SurvivalScreen(ui);
+			ItemBarScript itemBar = ItemBar(ui);
 
 			ObjectPoolManager pool = Make.Add<ObjectPoolManager>(Make.Obj("GameObjectPool"));
 			pool.Prefab_Projectile = ProjectilePrefab();
@@ -101,10 +107,6 @@ namespace Example
 			SpriteAt("FreezeOverlay", game.FreezeBackground.transform, "Interface_Freeze_Overlay");
 			game.FPSCounter = Make.Child<FPS>("FPSCounter", ui);
 			game.GameUI = GameUI(ui);
-			game.PauseScreen = PauseScreen(ui);
-			game.VictoryScreen = VictoryScreen(ui);
-			game.DefeatScreen = DefeatScreen(ui);
-			game.SurvivalScreen = SurvivalScreen(ui);
 
 			game.PowerOrbButton = SpriteAt("PowerOrbButton", ui, "Interface_PowerOrb_BG", -250f, 330f, -1f);
 			Clickable(game.PowerOrbButton.gameObject, GUIButton);
@@ -157,6 +159,13 @@ namespace Example
 			go.layer = LayerMask.NameToLayer(layer);
 			Make.Add<BoxCollider>(go).size = new Vector3(36f, 36f, 10f);
 			return go;
+		}
+
+		// A box across the screen on the GUIButton layer, where Game's ray stops (no button has its name)
+		static void Cover(GameObject go)
+		{
+			go.layer = LayerMask.NameToLayer(GUIButton);
+			Make.Add<BoxCollider>(go).size = new Vector3(Screen.width, Screen.height, 10f);
 		}
 
 		// A button Game picks by its name and layer, showing a sprite
@@ -262,6 +271,9 @@ namespace Example
 			menu.MenuCircle = SpriteAt("MenuCircle", go.transform, "Game_HUD_Circle_Large_Grey", 0f, 0f, 0.1f);
 			menu.RangeCircle = SpriteAt("RangeCircle", go.transform, "Game_HUD_Range", 0f, 0f, 0.2f);
 			menu.CurrentTowerCard = Make.Child<TowerCardScript>("CurrentTowerCard", go.transform, 200f, 0f, -0.1f);
+			menu.CurrentTowerCard.TowerStats = Make.Obj("TowerStats", menu.CurrentTowerCard.transform);
+			menu.CurrentTowerCard.DamageLabel = LabelAt("DamageLabel", menu.CurrentTowerCard.TowerStats.transform);
+			menu.CurrentTowerCard.FireRateLabel = TermAt("FireRateLabel", menu.CurrentTowerCard.TowerStats.transform);
 			Make.Fill(menu.CurrentTowerCard);
 			Make.Add<TextContainer>(menu.CurrentTowerCard.TitleLabel.gameObject);
 			Make.Add<TextContainer>(menu.CurrentTowerCard.DescriptionLabel.gameObject);
@@ -306,6 +318,8 @@ namespace Example
 			bar.DiamondButton = Make.Add<tk2dSprite>(Make.ClickableAt("MoreDiamondsButton", bar.Background.transform, 250f, 170f, null, GUIButton));
 			bar.DiamondLabel = LabelAt("DiamondLabel", bar.DiamondButton.transform, 0f, -25f);
 			bar.DiamondLabelOutline = LabelAt("DiamondLabelOutline", bar.DiamondButton.transform, 0f, -25f);
+			bar.ItemDescriptionBackground = Make.Child<tk2dSlicedSprite>("ItemDescriptionBackground", go.transform);
+			bar.ItemDescription = TermAt("ItemDescription", bar.ItemDescriptionBackground.transform);
 			Make.Fill(bar);
 			return bar;
 		}
@@ -327,7 +341,6 @@ namespace Example
 		{
 			GameObject go = Make.Obj("TutorialScreens", ui, 0f, 0f, -2f);
 			TutorialPopup tutorial = Make.Add<TutorialPopup>(go);
-			Make.Child<tk2dSlicedSprite>("TutorialScreenBackground", go.transform, 0f, 0f, 0.1f).SetSprite("Interface_Tutorial_Background");
 			foreach (FieldInfo f in typeof(TutorialPopup).GetFields())
 			{
 				if (f.FieldType == typeof(GameObject) && (f.Name.StartsWith("XL") || f.Name.StartsWith("RES_") || f.Name.StartsWith("ITM_")))
@@ -350,6 +363,10 @@ namespace Example
 			card.name = "NewEnemyHeldCard";
 			card.transform.SetParent(tutorial.NewEnemy.transform, false);
 			tutorial.NewEnemyHeldCard = card.GetComponent<HelpCardScript>();
+			// Shown behind the full-screen cards only
+			tk2dSlicedSprite background = Make.Child<tk2dSlicedSprite>("TutorialScreenBackground", go.transform, 0f, 0f, 0.1f);
+			background.SetSprite("Interface_Tutorial_Background");
+			Cover(background.gameObject);
 		}
 
 		// The resource bar slides down from the top; the speed and pause buttons sit beside it
@@ -368,7 +385,12 @@ namespace Example
 			hud.GameMenu_SpeedButton = Make.Add<tk2dSprite>(Make.ClickableAt("GameMenu_SpeedButton", hud.MenuButtonsParent.transform, 150f, 0f, null, GUIButton));
 			hud.GameMenu_PauseButton = Make.Add<tk2dSprite>(Make.ClickableAt("GameMenu_PauseButton", hud.MenuButtonsParent.transform, 250f, 0f, null, GUIButton));
 			hud.GameMenu_PauseButton.SetSprite("Interface_Button_Pause");
-			Make.Fill(hud);
+			// the map and relic slots and their effects are on the resource bar, which slides and hides
+			Make.Fill(hud, 3, hud.ResourcesBackground.transform);
+			// Placeholder art for the sprites the code shows and hides but never names
+			hud.Map.SetSprite("Interface_Status_Map");
+			hud.Background_Map.SetSprite("Interface_Status_BG_Map");
+			hud.Background_Relic.SetSprite("Interface_Status_BG_Relic");
 			return hud;
 		}
 
@@ -377,7 +399,6 @@ namespace Example
 			GameObject go = Make.Obj("PauseScreen", ui, 0f, 0f, -3f);
 			PauseScreen pause = Make.Add<PauseScreen>(go);
 			pause.PopupScript = Make.Add<PopupDialog>(go);
-			SpriteAt("PauseBackground", go.transform, "Interface_Popup_Paused", 0f, 0f, 0.1f);
 			ButtonAt("PS_Resume", go.transform, GUIButton, -50f, -100f);
 			ButtonAt("PS_Restart", go.transform, GUIButton, 50f, -100f);
 			ButtonAt("PS_MainMenu", go.transform, GUIButton, 150f, -100f);
@@ -390,6 +411,7 @@ namespace Example
 			ButtonAt("PS_NextTip", go.transform, GUIButton, 250f, 0f);
 			pause.TipTitle = LabelAt("TipTitle", go.transform, 0f, 40f);
 			pause.TipText = TermAt("TipText", go.transform, 0f, 0f);
+			Cover(SpriteAt("PauseBackground", go.transform, "Interface_Popup_Paused", 0f, 0f, 0.1f).gameObject);
 			return pause;
 		}
 
@@ -398,7 +420,6 @@ namespace Example
 			GameObject go = Make.Obj("VictoryScreen", ui, 0f, 0f, -3f);
 			VictoryScreen victory = Make.Add<VictoryScreen>(go);
 			victory.PopupScript = Make.Add<PopupDialog>(go);
-			SpriteAt("VictoryBackground", go.transform, "Interface_Popup_Victory", 0f, 0f, 0.1f);
 			victory.ShieldParent = Make.Obj("ShieldParent", go.transform, 0f, 200f);
 			victory.Star1 = SpriteAt("Star1", victory.ShieldParent.transform, "Interface_Victory_Star", -100f, 0f);
 			victory.Star2 = SpriteAt("Star2", victory.ShieldParent.transform, "Interface_Victory_Star", 0f, 20f);
@@ -409,6 +430,7 @@ namespace Example
 			victory.ReplayButton = ButtonAt("VS_Restart", go.transform, GUIButton, 50f, -200f);
 			victory.GameOverTip = GameOverTip(go.transform);
 			victory.GameOverDiamonds = GameOverDiamonds(go.transform);
+			Cover(SpriteAt("VictoryBackground", go.transform, "Interface_Popup_Victory", 0f, 0f, 0.1f).gameObject);
 			Make.Fill(victory);
 			return victory;
 		}
@@ -418,11 +440,11 @@ namespace Example
 			GameObject go = Make.Obj("DefeatScreen", ui, 0f, 0f, -3f);
 			DefeatScreen defeat = Make.Add<DefeatScreen>(go);
 			defeat.PopupScript = Make.Add<PopupDialog>(go);
-			SpriteAt("DefeatBackground", go.transform, "Interface_Popup_Defeat", 0f, 0f, 0.1f);
 			ButtonAt("DS_MainMenu", go.transform, GUIButton, -50f, -200f);
 			ButtonAt("DS_Restart", go.transform, GUIButton, 50f, -200f);
 			defeat.GameOverTip = GameOverTip(go.transform);
 			defeat.GameOverDiamonds = GameOverDiamonds(go.transform);
+			Cover(SpriteAt("DefeatBackground", go.transform, "Interface_Popup_Defeat", 0f, 0f, 0.1f).gameObject);
 			return defeat;
 		}
 
@@ -431,11 +453,11 @@ namespace Example
 			GameObject go = Make.Obj("SurvivalScreen", ui, 0f, 0f, -3f);
 			SurvivalScreen survival = Make.Add<SurvivalScreen>(go);
 			survival.PopupScript = Make.Add<PopupDialog>(go);
-			SpriteAt("SurvivalBackground", go.transform, "Interface_Popup_Survival", 0f, 0f, 0.1f);
 			ButtonAt("SS_MainMenu", go.transform, GUIButton, -50f, -200f);
 			ButtonAt("SS_Restart", go.transform, GUIButton, 50f, -200f);
 			ButtonAt("SS_LeaderboardButton", go.transform, GUIButton, 150f, -200f);
 			survival.GameOverTip = GameOverTip(go.transform);
+			Cover(SpriteAt("SurvivalBackground", go.transform, "Interface_Popup_Survival", 0f, 0f, 0.1f).gameObject);
 			survival.ScoreLabel = LabelAt("ScoreLabel", go.transform, 0f, 150f);
 			survival.ScoreLabelOutline = LabelAt("ScoreLabelOutline", go.transform, 0f, 150f);
 			survival.BestScoreLabel = LabelAt("BestScoreLabel", go.transform, 0f, 100f);
@@ -537,7 +559,7 @@ namespace Example
 			}
 			Make.Set(background, "Prefab_SmokeNormal", ParticlePrefab("Prefab_SmokeNormal"));
 			Make.Set(background, "Prefab_SmokeWindy", ParticlePrefab("Prefab_SmokeWindy"));
-			Make.Set(background, "Prefab_Stars", SpritePrefab("Prefab_Stars"));
+			Make.Set(background, "Prefab_Stars", Make.Prefab("Prefab_Stars", stars => Make.Add<tk2dSprite>(stars).SetSprite("Background_Stars")));
 			background.Jeweller = SpriteAt("Jeweller", background.TowerLayers[0].transform, "Castle_Jeweller", -220f, -30f, -0.05f).gameObject;
 			background.Sheep = Sheep(background.TowerLayers[0].transform);
 			Make.Fill(background);
@@ -765,7 +787,7 @@ namespace Example
 		}
 
 		// The credits after the final boss: a background button to skip, the two lines and the credits on the parent that
-		// scrolls up (the last credit reaches mid-screen as they fade out), and a continue button pinned to the screen
+		// scrolls up (the last credit reaches mid-screen as they fade out), and a continue button pinned to the screen's foot
 		static GameObject GameCompletePrefab()
 		{
 			return Make.Prefab("Prefab_GameCompleteScreen", go =>
@@ -787,6 +809,7 @@ namespace Example
 				Make.Set(complete, "BackgroundButton", Make.Add<tk2dButton>(skip));
 				GameObject anchor = Make.Obj("ContinueButtonAnchor", go.transform);
 				Make.Set(complete, "ContinueButtonAnchor", Make.Add<tk2dCameraAnchor>(anchor));
+				anchor.GetComponent<tk2dCameraAnchor>().AnchorPoint = tk2dBaseSprite.Anchor.LowerCenter;
 				GameObject next = Make.ClickableAt("ContinueButton", anchor.transform, 150f, 100f);
 				Make.Add<tk2dSlicedSprite>(next);
 				Make.Set(complete, "ContinueButton", Make.Add<tk2dButton>(next));

@@ -39,13 +39,12 @@ namespace Example
 			Vector3 point = ScreenPoint(name);
 			Input.SetMouse(point, true);
 			Player.Frame();
+			// the finger still moves on the release frame
 			for (int i = 1; i <= 10; i++)
 			{
-				Input.SetMouse(point + new Vector3(dx * i / 10f, dy * i / 10f, 0f), true);
+				Input.SetMouse(point + new Vector3(dx * i / 10f, dy * i / 10f, 0f), i < 10);
 				Player.Frame();
 			}
-			Input.SetMouse(point + new Vector3(dx, dy, 0f), false);
-			Player.Frame();
 		}
 
 		public static void Key(string keyCode)
@@ -65,6 +64,7 @@ namespace Example
 			return go;
 		}
 
+		// Where a press on the object lands; a point off the screen reaches nothing.
 		static Vector3 ScreenPoint(string name)
 		{
 			GameObject go = Find(name);
@@ -72,14 +72,20 @@ namespace Example
 			Camera camera = button != null && button.viewCamera != null ? button.viewCamera : Camera.main;
 			BoxCollider box = go.GetComponent<BoxCollider>();
 			Vector3 world = box != null ? go.transform.TransformPoint(box.center) : go.transform.position;
+			if (!InView(camera, world))
+			{
+				throw new ArgumentException(name + " is off the screen");
+			}
 			return camera.WorldToScreenPoint(world);
 		}
 
-		// The screen: loaded scenes, then each active object in a camera's view that shows a text or a sprite.
+		// The screen: loaded scenes, the music playing, then each active object in a camera's view that shows a text or a sprite.
 		public static string Show()
 		{
 			StringBuilder screen = new StringBuilder();
 			screen.AppendLine("Scenes: " + string.Join(", ", Player.LoadedScenes));
+			AudioSource music = Player.ActiveObjects().Where(o => o.name == "MUSIC").Select(o => o.GetComponent<AudioSource>()).FirstOrDefault();
+			screen.AppendLine("Music: " + (music != null && music.isPlaying && music.clip != null ? music.clip.name : "none"));
 			List<Camera> cameras = Player.ActiveObjects().Select(o => o.GetComponent<Camera>()).Where(c => c != null && c.enabled).ToList();
 			// Objects that look alike (a row of dirt tiles) are one line with their count
 			List<string> lines = new List<string>();

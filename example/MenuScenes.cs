@@ -212,6 +212,7 @@ namespace Example
 			title.TwitterSprite = SpriteButton("TS_Twitter", title.transform, MainMenuButton);
 			title.NewsSprite = SpriteButton("TS_News", title.transform, MainMenuButton);
 			Make.Fill(title);
+			title.Logo.SetSprite("Menu_Title_Logo");
 			return title;
 		}
 

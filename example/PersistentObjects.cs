@@ -75,6 +75,7 @@ namespace Example
 			help.HelpBackButton = Make.Button("Help_Back", help.PopupScript.transform, "HelpButton").gameObject;
 			help.MenuScroll = Make.Child<MenuScroll>("HelpCardParent", help.PopupScript.transform);
 			help.HelpCardParent = help.MenuScroll.transform;
+			Cover(Make.Obj("HelpBackground", help.PopupScript.transform, 0f, 0f, 0.1f));
 			Make.Fill(help, 3, help.PopupScript.transform);
 		}
 
@@ -117,15 +118,19 @@ namespace Example
 			Make.Button("Achievements_Close", screen.PopupScript.transform, "AchievementButton");
 			screen.MenuScroll = Make.Child<MenuScroll>("AchievementCardParent", screen.PopupScript.transform);
 			screen.AchievementCardParent = screen.MenuScroll.transform;
+			Cover(Make.Obj("AchievementsBackground", screen.PopupScript.transform, 0f, 0f, 0.1f));
 		}
 
-		// The shop keeps its own object active (its Start is a coroutine); the popups are children.
+		// The shop keeps its own object active (its Start is a coroutine); the popups are children. In a level Game handles
+		// Shop_Close, so it is on the GUIButton layer, made before the shop's cover.
 		static void ShopScreen(Transform parent)
 		{
 			ShopScreen shop = Make.Child<ShopScreen>("ShopScreen", parent);
 			PopupDialog popup = Make.Child<PopupDialog>("ShopPopup", shop.transform);
 			Make.Set(shop, "popupScript", popup);
-			foreach (string name in new[] { "Shop_Close", "Shop_SupportForum", "Shop_JewellerInfo", "Shop_Diamonds1", "Shop_Diamonds2", "Shop_Diamonds3", "Shop_Diamonds4" })
+			Make.Button("Shop_Close", popup.transform, "ShopButton").gameObject.layer = LayerMask.NameToLayer(GUIButton);
+			Cover(Make.Obj("ShopBackground", popup.transform, 0f, 0f, 0.1f));
+			foreach (string name in new[] { "Shop_SupportForum", "Shop_JewellerInfo", "Shop_Diamonds1", "Shop_Diamonds2", "Shop_Diamonds3", "Shop_Diamonds4" })
 			{
 				Make.Button(name, popup.transform, "ShopButton");
 			}
@@ -142,7 +147,7 @@ namespace Example
 				{
 					// "0" at the window, the next numbers below it, on a loop of ten 70-px rows
 					float y = -70f * n;
-					Make.Obj(n.ToString(), dial.transform, 0f, y < -350f ? y + 700f : y);
+					SpriteAt(n.ToString(), dial.transform, "Menu_Shop_Safe_" + n, 0f, y < -350f ? y + 700f : y);
 				}
 				Make.Set(shop, "SafeDial" + d, Make.Add<SafeDial>(dial.gameObject));
 			}
@@ -170,6 +175,13 @@ namespace Example
 			Make.Button("Shop_IAPDialog_Special1", iap.Shop_IAPDialog_Special1IAP.transform, "ShopButton");
 			iap.Shop_IAPDialog_Special2IAP = Make.Obj("Shop_IAPDialog_Special2IAP", iap.transform);
 			Make.Button("Shop_IAPDialog_Special2", iap.Shop_IAPDialog_Special2IAP.transform, "ShopButton");
+			// Each offer's price labels sit on the offer
+			foreach (string offer in new[] { "Jeweller", "Special1", "Special2" })
+			{
+				Transform group = iap.transform.FindChild("Shop_IAPDialog_" + offer + "IAP");
+				Make.Set(shop, "Popup" + offer + "PriceLabel", LabelAt("Popup" + offer + "PriceLabel", group));
+				Make.Set(shop, "Popup" + offer + "PriceLabelBackup", LabelAt("Popup" + offer + "PriceLabelBackup", group));
+			}
 			iap.Success_General = Make.Obj("Success_General", iap.transform);
 			iap.SuccessGeneralTitle = Make.Child<Localize>("SuccessGeneralTitle", iap.Success_General.transform);
 			iap.SuccessGeneralTitle.gameObject.AddComponent<TextMeshPro>();
@@ -179,10 +191,13 @@ namespace Example
 			iap.ResultGeneralTitle.gameObject.AddComponent<TextMeshPro>();
 			iap.ResultGeneralDesc = Make.Child<Localize>("ResultGeneralDesc", iap.Result_General.transform);
 			iap.ResultGeneralDesc.gameObject.AddComponent<TextMeshPro>();
+			iap.Result_Failed = Make.Obj("Result_Failed", iap.transform);
+			TermAt("ResultFailedTitle", iap.Result_Failed.transform).Term = "Shop/FailedTitle";
+			TermAt("ResultFailedDesc", iap.Result_Failed.transform).Term = "Shop/FailedDesc";
 			Make.Button("IAPDialog_Close", iap.transform, "ShopButton");
 			Make.Fill(iap);
 
-			Make.Fill(shop);
+			Make.Fill(shop, 3, popup.transform);
 		}
 	}
 }

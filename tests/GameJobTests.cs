@@ -104,7 +104,7 @@ namespace Tests
 			Example.Host.Drag("GroundTile_3_3", 0f, 300f);
 			Wait(1f);
 
-			Assert.True(CameraY < top - 150f);
+			Assert.True(CameraY < top - 300f);
 			Assert.False(Active("BuildMenu"));
 		}
 
@@ -272,6 +272,7 @@ namespace Tests
 			Wait(0.5f);
 			Assert.Equal(850, (int)Utils.playerData.Diamonds);
 			Assert.True(Active("RocketTop"));
+			Assert.DoesNotContain("ItemDescription", Screen());
 
 			WaitFor(() => EnemiesKilled > 0, 20f);
 		}
@@ -445,6 +446,8 @@ namespace Tests
 			Assert.Contains("TipTitle: \"Tip 1/32\"", Screen());
 			Tap("PS_NextTip");
 			Tap("PS_Music");
+			Tap("GroundTile_3_1");
+			Assert.False(Active("BuildMenu"));
 			Assert.Equal(2, Utils.playerSave.LastTipMessage);
 			Assert.False(Utils.playerData.PlayMusic);
 
@@ -551,6 +554,10 @@ namespace Tests
 			TutorialPopup tutorial = Example.Host.Find("TutorialScreens").GetComponent<TutorialPopup>();
 			Assert.Equal(TutorialPopup.TutorialScreen.Level_01_Startup, tutorial.CurrentTutorialScreen);
 			Assert.Equal(0f, Time.timeScale);
+
+			// The card stops taps on the dig arrows under it
+			Tap("DigEastButton");
+			Assert.Equal(2, State.Path.Count);
 
 			// Digging help: one side at a time, and no building yet
 			Tap("TutorialCloseButton");

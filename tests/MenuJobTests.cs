@@ -208,10 +208,12 @@ namespace Tests
 			Tap("Shop_Diamonds1");
 			Wait(0.5f);
 			Assert.True(Utils.shopScreen.iapDialog.Result_Failed.activeInHierarchy);
+			Assert.Contains("ResultFailedTitle: \"" + I2.Loc.LocalizationManager.GetTermTranslation("Shop/FailedTitle"), Screen());
 			Assert.Equal(0, (int)Utils.playerData.Diamonds);
 			Tap("IAPDialog_Close");
 			Tap("Shop_Close");
 			Wait(1f);
+			Assert.DoesNotContain("PriceLabel", Screen());
 
 			Tap("SpecialOfferButton");
 			Wait(0.5f);
