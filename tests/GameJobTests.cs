@@ -181,7 +181,7 @@ namespace Tests
 		[Fact]
 		public void SellATower()
 		{
-			StartLevel(1);
+			StartLevel(5);
 			Build(1, 2, "IceButton");
 			GameObject tower = Tile(1, 2).CurrentTower.gameObject;
 
@@ -191,6 +191,13 @@ namespace Tests
 			Assert.True(tower == null);
 			Assert.Equal(150, State.Gold);
 			Assert.Equal(0, State.iceBuilt);
+
+			// A trap gives back what its card says: half its 40 crystal
+			Dig("South", "South");
+			Build(2, 2, "LandMineButton");
+			Build(2, 2, "BuildMenuSellButton");
+			Assert.Null(Tile(2, 2).CurrentMine);
+			Assert.Equal(80, State.Crystal);
 		}
 
 		[Fact]

@@ -2880,7 +2880,7 @@ namespace Dig
                         PlaySoundEffect(GameAudioManager.GameSoundEffect.Sell);
 
                         //Refund half-crystal
-                        UpdateCrystal(25, false);
+                        UpdateCrystal(buildMenu.GetTowerSellPrice(), false);
 
                         GameObject tempObject = buildMenu.SelectedTile.CurrentMine.gameObject;
                         buildMenu.SelectedTile.CurrentMine = null;
