@@ -342,6 +342,9 @@ namespace Tests
 			Utils.playerSave.SaveNormalModeVictory(1, 3, true, 1, 1);
 			Wait(0.5f);
 			Assert.Contains("AchievementName: \"" + I2.Loc.LocalizationManager.GetTermTranslation("Achievement/CompleteLevel_1_Name"), Screen());
+			// In, shown for 3 s, then fading over 2 s: 0.75 s into the fade it is part way out
+			Wait(4f);
+			Assert.InRange(Find<AchievementScript>("AchievementScript").AchievementHeading.color.a, 0.2f, 0.8f);
 			Tap("MM_Achievements");
 			Wait(1f);
 			Assert.Contains("CardIcon: [Achievements_CompleteLevel_1]", Screen());
