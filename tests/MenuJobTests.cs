@@ -325,6 +325,11 @@ namespace Tests
 			Assert.Equal(new[] { "MenuScene" }, Player.LoadedScenes);
 			Assert.Contains("TS_StartButton", Screen());
 			Assert.Contains("<AvailableStars>0</AvailableStars>", PlayerPrefs.GetString("PlayerSave"));
+
+			// The fresh title hides the house ad; the banner, still there, fails again within a minute
+			Assert.DoesNotContain("Banner_0", Screen());
+			Wait(60f);
+			Assert.Contains("Banner_01: ", Screen());
 		}
 
 		[Fact]

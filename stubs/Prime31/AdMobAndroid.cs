@@ -1,5 +1,6 @@
 // Stand-in for Prime31's AdMob Android plug-in: a banner ad is never received, so the game shows its own house ad.
 using System;
+using UnityEngine;
 
 namespace Prime31
 {
@@ -21,13 +22,25 @@ namespace Prime31
 
 	public static class AdMobAndroid
 	{
+		// A banner asks again for an ad about once a minute of play time, from its creation until it is destroyed.
+		const float RefreshSeconds = 60f;
+		static bool bannerCreated;
+		static float nextRequest;
+
+		static AdMobAndroid()
+		{
+			Player.FrameStarted += RefreshBanner;
+		}
+
 		public static void createBanner(string adUnitId, AdMobAndroidAd type, AdMobAdPlacement placement)
 		{
+			bannerCreated = true;
 			FailToReceiveAd();
 		}
 
 		public static void destroyBanner()
 		{
+			bannerCreated = false;
 		}
 
 		public static void refreshAd()
@@ -39,8 +52,17 @@ namespace Prime31
 		{
 		}
 
+		static void RefreshBanner()
+		{
+			if (bannerCreated && Time.realtimeSinceStartup >= nextRequest)
+			{
+				FailToReceiveAd();
+			}
+		}
+
 		static void FailToReceiveAd()
 		{
+			nextRequest = Time.realtimeSinceStartup + RefreshSeconds;
 			if (AdMobAndroidManager.failedToReceiveAdEvent != null)
 			{
 				AdMobAndroidManager.failedToReceiveAdEvent("no ad network");

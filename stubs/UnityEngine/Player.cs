@@ -58,6 +58,9 @@ namespace UnityEngine
 		// Changes whenever an object is activated, deactivated, moved in the hierarchy, made a template or destroyed.
 		internal static int HierarchyVersion;
 
+		// Each frame, before Update, for the plug-in stand-ins that act over time on their own (the AdMob banner).
+		internal static event Action FrameStarted;
+
 		public static void RegisterScene(string name, Action build)
 		{
 			sceneBuilders[name] = build;
@@ -195,6 +198,7 @@ namespace UnityEngine
 			Input.BeginFrame();
 			RunDelayedDestroys(false);
 			StartPass();
+			FrameStarted?.Invoke();
 			if (Time.timeScale > 0f)
 			{
 				Send("FixedUpdate");
