@@ -24,11 +24,6 @@ namespace UnityEngine
 			set { objectName = value; }
 		}
 
-		public int GetInstanceID()
-		{
-			return id;
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Player.Clone(original);
@@ -365,15 +360,10 @@ namespace UnityEngine
 		{
 			if (!gameObject.activeInHierarchy || !gameObject.IsLive)
 			{
-				Debug.Log("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				Debug.Log("StartCoroutine on '" + name + "' ignored: its object is not active");
 				return null;
 			}
 			return Player.StartCoroutine(this, routine);
-		}
-
-		public void StopAllCoroutines()
-		{
-			Player.StopCoroutines(c => c.owner == this);
 		}
 	}
 }

@@ -52,11 +52,6 @@ namespace UnityEngine
 			Values[key] = value;
 		}
 
-		public static void DeleteKey(string key)
-		{
-			Values.Remove(key);
-		}
-
 		public static void DeleteAll()
 		{
 			Values.Clear();
