@@ -328,6 +328,11 @@ namespace Tests
 			Assert.Equal(new[] { "MenuScene" }, Player.LoadedScenes);
 			Assert.Contains("TS_StartButton", Screen());
 			Assert.Contains("<AvailableStars>0</AvailableStars>", PlayerPrefs.GetString("PlayerSave"));
+
+			// The fresh title hides the house ad; the banner, still there, fails again within a minute
+			Assert.DoesNotContain("Banner_0", Screen());
+			Wait(60f);
+			Assert.Contains("Banner_01: ", Screen());
 		}
 
 		[Fact]
@@ -345,6 +350,9 @@ namespace Tests
 			Utils.playerSave.SaveNormalModeVictory(1, 3, true, 1, 1);
 			Wait(0.5f);
 			Assert.Contains("AchievementName: \"" + I2.Loc.LocalizationManager.GetTermTranslation("Achievement/CompleteLevel_1_Name"), Screen());
+			// In, shown for 3 s, then fading over 2 s: 0.75 s into the fade it is part way out
+			Wait(4f);
+			Assert.InRange(Find<AchievementScript>("AchievementScript").AchievementHeading.color.a, 0.2f, 0.8f);
 			Tap("MM_Achievements");
 			Wait(1f);
 			Assert.Contains("CardIcon: [Achievements_CompleteLevel_1]", Screen());
