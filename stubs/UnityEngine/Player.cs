@@ -155,6 +155,7 @@ namespace UnityEngine
 			Input.Reset();
 			Social.Reset();
 			Unibiller.Reset();
+			Prime31.AdMobAndroid.destroyBanner();
 		}
 
 		internal static void Register(GameObject go)
