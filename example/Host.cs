@@ -93,7 +93,7 @@ namespace Example
 			foreach (GameObject go in Player.ActiveObjects())
 			{
 				string shown = Shown(go);
-				if (shown != null && cameras.Any(c => InView(c, go.transform.position)))
+				if (shown != null && cameras.Any(c => InView(c, go.transform.position)) && !Masked(go))
 				{
 					string line = go.name + ": " + shown;
 					if (!counts.ContainsKey(line))
@@ -130,6 +130,20 @@ namespace Example
 				return "[" + spriteName + "]";
 			}
 			return go.GetComponent<tk2dButton>() != null ? "(button)" : null;
+		}
+
+		// Hidden by a parent's mask (WindowMask)
+		static bool Masked(GameObject go)
+		{
+			for (Transform t = go.transform.parent; t != null; t = t.parent)
+			{
+				WindowMask mask = t.GetComponent<WindowMask>();
+				if (mask != null && Mathf.Abs(go.transform.position.y - t.position.y) > mask.Height / 2f)
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		static bool InView(Camera camera, Vector3 world)

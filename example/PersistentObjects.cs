@@ -150,6 +150,7 @@ namespace Example
 					SpriteAt(n.ToString(), dial.transform, "Menu_Shop_Safe_" + n, 0f, y < -350f ? y + 700f : y);
 				}
 				Make.Set(shop, "SafeDial" + d, Make.Add<SafeDial>(dial.gameObject));
+				Make.Add<WindowMask>(dial.gameObject).Height = 70f;
 			}
 			foreach (string name in new[] { "Safe_Facebook", "Safe_CodeSubmit", "Safe_Back" })
 			{

@@ -238,6 +238,9 @@ namespace Tests
 			Example.Host.Drag("SafeDial2", 0f, 140f);
 			Example.Host.Drag("SafeDial3", 0f, 210f);
 			Wait(0.5f);
+			// Each dial's window shows the digit dialled, and no other
+			Assert.Contains("SafeDial1: (button)\n  1: [Menu_Shop_Safe_1]\n  SafeDial2: (button)\n  2: [Menu_Shop_Safe_2]\n  SafeDial3: (button)\n  3: [Menu_Shop_Safe_3]\n", Screen());
+			Assert.DoesNotContain("0: [Menu_Shop_Safe_0]", Screen());
 			Tap("Safe_CodeSubmit");
 			Wait(0.5f);
 			Assert.Equal(50, (int)Utils.playerData.Diamonds);
