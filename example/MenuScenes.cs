@@ -113,21 +113,24 @@ namespace Example
 			GameObject buildAlert = Make.Obj("BuildAlertSprite", menu.transform);
 			Make.Add<BounceScript>(buildAlert);
 
-			// Popups over the title and the menu
-			GameObject popups = Make.Obj("Popups", null, 0f, 0f, -3f);
+			// Popups over the title, the menu and its screens (z -2); each has a box across the screen behind its buttons
+			GameObject popups = Make.Obj("Popups", null, 0f, 0f, -3.5f);
 			PopupDialog unlockScreen = Make.Child<PopupDialog>("UnlockScreen", popups.transform);
 			Localize unlockText = Text("UnlockScreenText", unlockScreen.transform);
 			Make.Button("Unlock_OK", unlockScreen.transform, MainMenuButton);
+			Cover(Make.Obj("UnlockBackground", unlockScreen.transform, 0f, 0f, 0.1f));
 			PopupDialog rateMeScreen = Make.Child<PopupDialog>("RateMeScreen", popups.transform);
 			foreach (string name in new[] { "RateMe_Close", "RateMe_OK", "RateMe_Later", "RateMe_Never" })
 			{
 				Make.Button(name, rateMeScreen.transform, MainMenuButton);
 			}
+			Cover(Make.Obj("RateMeBackground", rateMeScreen.transform, 0f, 0f, 0.1f));
 			PopupDialog quitScreen = Make.Child<PopupDialog>("QuitScreen", popups.transform);
 			foreach (string name in new[] { "QuitScreen_Close", "QuitScreen_No", "QuitScreen_Yes" })
 			{
 				Make.Button(name, quitScreen.transform, MainMenuButton);
 			}
+			Cover(Make.Obj("QuitBackground", quitScreen.transform, 0f, 0f, 0.1f));
 
 			NewsScreen news = News(title.NewsSprite);
 			SettingsScreen settings = Settings();
@@ -220,7 +223,8 @@ namespace Example
 		{
 			NewsScreen news = Make.Add<NewsScreen>(Make.Obj("NewsScreen", null, 0f, 0f, -2f));
 			news.PopupScript = Make.Child<PopupDialog>("NewsPopup", news.transform);
-			news.Background = Make.Obj("Background", news.PopupScript.transform);
+			news.Background = Make.Obj("Background", news.PopupScript.transform, 0f, 0f, 0.1f);
+			Cover(news.Background);
 			news.CloseButton = Make.Button("NS_CloseButton", news.PopupScript.transform, MainMenuButton).gameObject;
 			news.NewsButton1 = NewsButton("NS_NewsButton1", news.PopupScript.transform);
 			news.NewsButton2 = NewsButton("NS_NewsButton2", news.PopupScript.transform);
@@ -255,11 +259,14 @@ namespace Example
 			{
 				settings.LanguageButtons[i] = Make.Button<tk2dSlicedSprite>("Settings_Language_" + languages[i], popup, "SettingsButton").GetComponent<tk2dSlicedSprite>();
 			}
-			settings.resetScreen = Make.Child<PopupDialog>("ResetScreen", popup);
+			Cover(Make.Obj("SettingsBackground", popup, 0f, 0f, 0.1f));
+			// In front of the settings' buttons
+			settings.resetScreen = Make.Child<PopupDialog>("ResetScreen", popup, 0f, 0f, -1.5f);
 			foreach (string name in new[] { "Settings_Reset_OK", "Settings_Reset_Cancel", "Settings_Reset_Close" })
 			{
 				Make.Button(name, settings.resetScreen.transform, "SettingsButton");
 			}
+			Cover(Make.Obj("ResetBackground", settings.resetScreen.transform, 0f, 0f, 0.1f));
 			Make.Fill(settings, 3, popup);
 			return settings;
 		}
@@ -273,6 +280,7 @@ namespace Example
 				Make.Button(name, popup, "InfoButton");
 			}
 			info.menuScroll = Make.Child<MenuScroll>("InfoScroll", popup);
+			Cover(Make.Obj("InfoBackground", popup, 0f, 0f, 0.1f));
 			Make.Fill(info, 3, popup);
 			return info;
 		}
@@ -281,7 +289,10 @@ namespace Example
 		{
 			UpgradeScreen upgrade = Make.Add<UpgradeScreen>(Make.Obj("UpgradeScreen", null, 0f, 0f, -2f));
 			Transform popup = (upgrade.popupScript = Make.Child<PopupDialog>("UpgradePopup", upgrade.transform)).transform;
-			upgrade.backgroundButton = Make.Button("US_Background", popup);
+			// The box across the screen behind the panel
+			GameObject background = Make.Obj("US_Background", popup, 0f, 0f, 0.1f);
+			Cover(background);
+			upgrade.backgroundButton = Make.Add<tk2dButton>(background);
 			upgrade.background = Make.Obj("UpgradePanel", popup).transform;
 			upgrade.US_IceButton = SpriteButton("US_IceButton", popup);
 			upgrade.US_FireButton = SpriteButton("US_FireButton", popup);
@@ -361,6 +372,7 @@ namespace Example
 			Make.Set(build, "BuyButtonLabelBackup", Label("BuyButtonLabelBackup", buy.transform));
 			Make.Set(build, "BuildMenuAlert", buildAlert);
 			Make.Set(build, "castle", Castle(popup.transform));
+			Cover(Make.Obj("BuildBackground", popup.transform, 0f, 0f, 0.1f));
 			Make.Fill(build, 3, popup.transform);
 			return build;
 		}

@@ -122,14 +122,18 @@ namespace Example
 		}
 
 		// The shop keeps its own object active (its Start is a coroutine); the popups are children. In a level Game handles
-		// Shop_Close, so it is on the GUIButton layer, made before the shop's cover.
+		// Shop_Close, so it is on the GUIButton layer, made before the shop's cover. The screens' boxes all reach the camera,
+		// where the ray takes the first made: so what shows in front (the purchase dialog, the shop's dialog, the safe) is made
+		// first, each with its cover after its own buttons.
 		static void ShopScreen(Transform parent)
 		{
 			ShopScreen shop = Make.Child<ShopScreen>("ShopScreen", parent);
+			ShopIAPDialog iap = Make.Child<ShopIAPDialog>("ShopIAPDialog", shop.transform, 0f, 0f, -5f);
 			PopupDialog popup = Make.Child<PopupDialog>("ShopPopup", shop.transform);
 			Make.Set(shop, "popupScript", popup);
+			PopupDialog dialog = Make.Child<PopupDialog>("ShopDialog", popup.transform);
+			GameObject safe = Make.Obj("SafeScreen", popup.transform);
 			Make.Button("Shop_Close", popup.transform, "ShopButton").gameObject.layer = LayerMask.NameToLayer(GUIButton);
-			Cover(Make.Obj("ShopBackground", popup.transform, 0f, 0f, 0.1f));
 			foreach (string name in new[] { "Shop_SupportForum", "Shop_JewellerInfo", "Shop_Diamonds1", "Shop_Diamonds2", "Shop_Diamonds3", "Shop_Diamonds4" })
 			{
 				Make.Button(name, popup.transform, "ShopButton");
@@ -137,8 +141,8 @@ namespace Example
 			Make.Set(shop, "JewellerButtonSprite", Make.Button<tk2dSlicedSprite>("Shop_Jeweller", popup.transform, "ShopButton").GetComponent<tk2dSlicedSprite>());
 			Make.Set(shop, "SafeButton", Make.Button("Shop_Safe", popup.transform, "ShopButton").gameObject);
 			Make.Set(shop, "RemoveAdsBadge", Make.Obj("RemoveAdsBadge", popup.transform));
+			Cover(Make.Obj("ShopBackground", popup.transform, 0f, 0f, 0.1f));
 
-			GameObject safe = Make.Obj("SafeScreen", popup.transform);
 			Make.Set(shop, "SafeScreen", safe);
 			for (int d = 1; d <= 3; d++)
 			{
@@ -156,8 +160,8 @@ namespace Example
 			{
 				Make.Button(name, safe.transform, "ShopButton");
 			}
+			Cover(Make.Obj("SafeBackground", safe.transform, 0f, 0f, 0.1f));
 
-			PopupDialog dialog = Make.Child<PopupDialog>("ShopDialog", popup.transform);
 			Make.Set(shop, "shopDialog", dialog);
 			GameObject invalid = Make.Obj("Dialog_InvalidSafeCode", dialog.transform);
 			Make.Set(shop, "Dialog_InvalidSafeCode", invalid);
@@ -165,8 +169,8 @@ namespace Example
 			invalidText.gameObject.AddComponent<TextMeshPro>();
 			Make.Set(shop, "InvalidCodeText", invalidText);
 			Make.Button("Shop_DialogClose", dialog.transform, "ShopButton");
+			Cover(Make.Obj("DialogBackground", dialog.transform, 0f, 0f, 0.1f));
 
-			ShopIAPDialog iap = Make.Child<ShopIAPDialog>("ShopIAPDialog", shop.transform, 0f, 0f, -5f);
 			shop.iapDialog = iap;
 			iap.PopupScript = Make.Add<PopupDialog>(iap.gameObject);
 			iap.Shop_IAPDialog_JewellerIAP = Make.Obj("Shop_IAPDialog_JewellerIAP", iap.transform);
@@ -196,6 +200,7 @@ namespace Example
 			TermAt("ResultFailedTitle", iap.Result_Failed.transform).Term = "Shop/FailedTitle";
 			TermAt("ResultFailedDesc", iap.Result_Failed.transform).Term = "Shop/FailedDesc";
 			Make.Button("IAPDialog_Close", iap.transform, "ShopButton");
+			Cover(Make.Obj("IAPDialogBackground", iap.transform, 0f, 0f, 0.1f));
 			Make.Fill(iap);
 
 			Make.Fill(shop, 3, popup.transform);

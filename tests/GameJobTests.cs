@@ -605,6 +605,8 @@ namespace Tests
 			// (castle 1 kept as chosen, ads off)
 			Unibiller.TestMarkPurchased("com.selrivik.castle1");
 			Title();
+			Tap("IAPDialog_Close");
+			Wait(0.5f);
 			Tap("TS_Settings");
 			Wait(0.5f);
 			Tap("Settings_RestorePurchases");

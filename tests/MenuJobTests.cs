@@ -178,6 +178,7 @@ namespace Tests
 			Tap("MM_Build");
 			Wait(1f);
 			Tap("Unlock_OK");
+			Wait(0.5f);
 			Tap("Build_Next");
 			Assert.Contains("Title: \"" + I2.Loc.LocalizationManager.GetTermTranslation("Build/Castle_Dwarf_Title"), Screen());
 			Tap("Build_Buy");

@@ -61,6 +61,35 @@ namespace Tests
 		}
 
 		[Fact]
+		public void APopupTakesTheTapsOnTheButtonsItCovers()
+		{
+			Utils.playerSave.LevelData[10].Unlocked = true;
+			Utils.playerSave.Unlocked_Survival = true;
+			Title();
+			Tap("TS_Settings");
+			Wait(1f);
+			Tap("TS_StartButton");
+			Wait(1f);
+			Assert.DoesNotContain("MM_Back", Screen());
+			Tap("Settings_Close");
+			Wait(1f);
+			Tap("TS_StartButton");
+			Wait(1f);
+
+			// The special offer (a persistent screen) over the survival page
+			Tap("MM_Page0");
+			Wait(1f);
+			Tap("SpecialOfferButton");
+			Wait(1.5f);
+			Tap("MM_Survival");
+			Assert.Null(Utils.ActiveLevelNumber);
+			Tap("IAPDialog_Close");
+			Wait(1f);
+			Tap("MM_Survival");
+			Assert.Equal(-1, Utils.ActiveLevelNumber);
+		}
+
+		[Fact]
 		public void AchievementsOpenedInThePausedGameShowAllCardsOnceGrown()
 		{
 			Utils.playerData.AutoGameHubLogin = false;

@@ -1,4 +1,5 @@
-// Stand-in for 2D Toolkit's legacy tk2dButton: picks itself with a ray from its camera, raising ButtonDownEvent on press and ButtonPressedEvent on release over it.
+// Stand-in for 2D Toolkit's legacy tk2dButton: picks itself with a ray from its camera, raising ButtonDownEvent on press and ButtonPressedEvent on release over it;
+// a box that the ray meets first (a popup in front) takes the press.
 using UnityEngine;
 
 public class tk2dButton : MonoBehaviour
@@ -37,7 +38,8 @@ public class tk2dButton : MonoBehaviour
 	private bool RayHitsButton()
 	{
 		Camera camera = viewCamera != null ? viewCamera : Camera.main;
+		Ray ray = camera.ScreenPointToRay(Input.mousePosition);
 		RaycastHit hit;
-		return GetComponent<Collider>().Raycast(camera.ScreenPointToRay(Input.mousePosition), out hit, 1.0e8f);
+		return GetComponent<Collider>().Raycast(ray, out hit, 1.0e8f) && Physics.Raycast(ray, out hit, 1.0e8f, ~0) && hit.collider == GetComponent<Collider>();
 	}
 }
