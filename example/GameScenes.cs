@@ -455,7 +455,7 @@ namespace Example
 			survival.PopupScript = Make.Add<PopupDialog>(go);
 			ButtonAt("SS_MainMenu", go.transform, GUIButton, -50f, -200f);
 			ButtonAt("SS_Restart", go.transform, GUIButton, 50f, -200f);
-			ButtonAt("SS_LeaderboardButton", go.transform, GUIButton, 150f, -200f);
+			ButtonAt("SS_LeaderboardButton", go.transform, GUIButton, -150f, -200f);
 			survival.GameOverTip = GameOverTip(go.transform);
 			Cover(SpriteAt("SurvivalBackground", go.transform, "Interface_Popup_Survival", 0f, 0f, 0.1f).gameObject);
 			survival.ScoreLabel = LabelAt("ScoreLabel", go.transform, 0f, 150f);

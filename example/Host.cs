@@ -121,7 +121,7 @@ namespace Example
 			tk2dTextMesh mesh = go.GetComponent<tk2dTextMesh>();
 			if (mesh != null && !string.IsNullOrEmpty(mesh.text))
 			{
-				return "\"" + mesh.text + "\"";
+				return "\"" + mesh.text.Replace("\n", "\\n") + "\"";
 			}
 			tk2dBaseSprite sprite = go.GetComponent<tk2dBaseSprite>();
 			string spriteName = sprite == null ? null : sprite.GetCurrentSpriteDef().name;

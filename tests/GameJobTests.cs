@@ -516,6 +516,9 @@ namespace Tests
 		public void PlaySurvival()
 		{
 			Utils.playerSave.Unlocked_Survival = true;
+			Utils.playerSave.SeenStar1Tip = true;
+			Utils.playerSave.JewellerAdWaitTimeCounter = 1;
+			Utils.TimeLastVideoAdFinished = -45f;
 			EnterLevel(-1);
 
 			// The first run opens with its tutorial screen
@@ -542,6 +545,11 @@ namespace Tests
 			Assert.Equal(score, (int)Utils.playerData.SurvivalHighestScore);
 			Assert.Equal(1, Utils.playerSave.SurvivalAttempts);
 			Assert.Contains("ScoreLabel: \"" + score + "\"", Screen());
+
+			// The tip under the score offers a video for diamonds
+			Tap("Tip_VideoAd");
+			Wait(1f);
+			Assert.Equal(100, (int)Utils.playerData.Diamonds);
 		}
 
 		[Fact]
