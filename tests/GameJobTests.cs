@@ -101,6 +101,18 @@ namespace Tests
 			StartLevel(1);
 			float top = CameraY;
 
+			// A drag up whose finger stops on the release frame flings on down the mine
+			for (int i = 0; i <= 5; i++)
+			{
+				Input.SetMouse(new Vector3(300f, 300f + i * 30f, 0f), true);
+				Player.Frame();
+			}
+			Input.SetMouse(new Vector3(300f, 450f, 0f), false);
+			Player.Frame();
+			float released = CameraY;
+			Wait(0.5f);
+			Assert.True(CameraY < released);
+
 			Example.Host.Drag("GroundTile_3_3", 0f, 300f);
 			Wait(1f);
 

@@ -145,6 +145,28 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ABurnPatchMovedOnForgetsTheEnemiesOfItsLastPlace()
+		{
+			StartLevel(1);
+			Build(1, 2, "FireButton");
+			Dig("South", "South", "South", "South");
+			WaitFor(() => State.ActiveEnemies.Count > 0, 30f);
+			EnemyScript enemy = State.ActiveEnemies[0];
+			State.FreezeAllEnemies();
+
+			// A patch burns on the frozen enemy (2.2 s), fades (1 s) and goes 3 s later, the enemy still on it
+			GroundTileEffectScript burn = State.ObjectPool.GetAvailableBurnTile();
+			burn.ActivateAsSplashTowerBurn(8, enemy.transform.localPosition, Tile(1, 2).CurrentTower, false);
+			Wait(7f);
+			Assert.False(burn.IsActive());
+
+			double health = enemy.Data.Health;
+			burn.ActivateAsSplashTowerBurn(8, enemy.transform.localPosition + new Vector3(0f, 300f, 0f), Tile(1, 2).CurrentTower, false);
+			Wait(1f);
+			Assert.Equal(health, enemy.Data.Health);
+		}
+
+		[Fact]
 		public void RelicsFoundAreRecordedByAWin()
 		{
 			// With the map found, the relics lie in the open tunnel of column 4

@@ -374,6 +374,12 @@ namespace Tests
 			Wait(1f);
 			string output = Output(() => Tap("MM_Leaderboards"));
 			Assert.Contains(Utils.LeaderboardList["StarsCollected"].LeaderboardID + " 3", output);
+
+			// The menu's sign-in again, while signed in, reports no failure
+			bool? reported = null;
+			Utils.socialUtils.LoginComplete += (success, achievements, leaderboards) => reported = success;
+			Utils.socialUtils.LoginToGameHub(false, false, false);
+			Assert.NotEqual(false, reported);
 		}
 
 		[Fact]

@@ -167,6 +167,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NewsWhoseImageFailsShowsItsDefaultAndCanBeClosed()
+		{
+			// The server has no French news images
+			I2.Loc.LocalizationManager.CurrentLanguage = Utils.LANG_FRENCH;
+			Utils.playerData.TimesLoaded = 2;
+			Title();
+			Tap("TS_News");
+			Wait(1f);
+			Assert.True(Active("NS_CloseButton"));
+		}
+
+		[Fact]
 		public void Slip5_RelicCardsFourAndNineBuyTheirOwnUpgrades()
 		{
 			Utils.playerSave.SeenRelicUpgrades = true;

@@ -306,6 +306,8 @@ namespace Dig.Common
 
         public void PlayEnvironmentSound(int levelNumber)
         {
+            fadeEnvironmentSound = false;
+
             if (levelNumber <= 0)
             {
                 ENVIRONEMENT.clip = Resources.Load("ENV_Chapter00") as AudioClip;

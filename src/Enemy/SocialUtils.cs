@@ -39,13 +39,17 @@ namespace Dig
                         {
                             Utils.playerData.AutoGameHubLogin = true;
                             Utils.playerData.PushAllAchievements();
-                            eventRaised = true;
+                        }
+
+                        if (LoginComplete != null)
+                        {
                             LoginComplete(success, andShowAchievementsUI, andShowLeaderboardUI);
                         }
 
                         Debug.Log("Login: " + success);
                     });
                 }
+                eventRaised = true;
             }
             catch
             {

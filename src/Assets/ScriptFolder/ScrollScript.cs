@@ -130,6 +130,7 @@ namespace Dig
 
             duration = scrollDuration;
             scrollType = type;
+            waitTimer = 0.0f;
             startPosition = transform.localPosition;
             destinationPosition.x += scrollXOffset;
             distance = 0.0f;

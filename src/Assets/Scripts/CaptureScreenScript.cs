@@ -66,7 +66,7 @@ namespace Dig
 					languageToggle.ToggleLanguage();
 				
 				Time.timeScale = 0.0f;
-				string filename = String.Format("{0:yyyy-MM-dd_HHmmss_}", DateTime.Now);
+				string filename = String.Format("{0:yyyy-MM-dd_HHmmss_}{1}_", DateTime.Now, Dig.Common.Utils.GetCurrentLanguageCode());
 				
 				for(int i = 0; i < UIAlwaysHideElements.Length; i++)
 				{
@@ -185,6 +185,7 @@ namespace Dig
 			tex.Apply();
 		
 			byte[] bytes = tex.EncodeToPNG();
+			Destroy(tex);
 
 			FileStream fs = File.Open(Application.dataPath + "\\" + fileName, FileMode.Create);
 			BinaryWriter writer = new BinaryWriter(fs);

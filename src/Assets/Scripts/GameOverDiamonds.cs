@@ -36,7 +36,7 @@ namespace Dig
             {
                 animateCounter += Time.deltaTime * (animateCounter < 1f ? 2f : 1f);
 
-                if (animateCounter < 1f)
+                if (animateCounter < 1f || Grow1.transform.localScale.x < 1f)
                 {
                     Grow1.transform.localScale = new Vector3(animateCounter, animateCounter, 1f);
                     Grow2.transform.localScale = new Vector3(animateCounter, animateCounter, 1f);

@@ -85,7 +85,7 @@ public class GroundTileEffectScript : MonoBehaviour
 
             if (fadeAwayCounter <= 0)
             {
-                gameObject.SetActive(false);
+                Deactivate();
             }
         }
     }

@@ -1040,7 +1040,7 @@ namespace Dig.Common
 		// Number parsing 
 		/////////////////
 		public static string ZeroPadNumber(double d, int decimals) {
-			string str = Math.Round(d, decimals).ToString();
+			string str = Math.Round(d, decimals).ToString(System.Globalization.CultureInfo.InvariantCulture);
 			if (decimals > 0) {
 				if (str.IndexOf(".") < 0) {str = str + ".0";}
 				while (str.Substring(str.IndexOf(".") + 1, str.Length - (str.IndexOf(".") + 1)).Length < decimals) {str = str + "0";}

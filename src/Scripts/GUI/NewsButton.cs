@@ -97,6 +97,7 @@ namespace Dig
 
                     float xSize = 430 * (show2x ? 2 : 1);
                     float ySzie = (newsItem.LargeAd ? 620 : 300) * (show2x ? 2 : 1);
+                    if (DownloadedNews != null) { Destroy(DownloadedNews); }
                     DownloadedNews = tk2dSprite.CreateFromTexture<tk2dSprite>(www.texture, scs, new Rect(0, 0, xSize, ySzie), new Vector2(0, 0));
 
                     DownloadedNews.transform.parent = DefaultNews.transform.parent;
@@ -118,6 +119,10 @@ namespace Dig
                     LoadingImage.SetActive(false);
 
                     if (DownloadedNews != null) { DownloadedNews.SetActive(false); }
+
+                    Loaded = true;
+
+                    if (NewsButtonFinishedLoading != null) { NewsButtonFinishedLoading(); }
 
                     Debug.Log("Failed to load news image. " + www.error);
                 }

@@ -107,7 +107,7 @@ namespace Dig
                         Common.ProjectileData dataToPass = new Common.ProjectileData();
                         dataToPass.Setup(Data.Type == Utils.ProjectileType.FireBomb ? 0 : Data.Damage, Data.Type, Data.SourceTower, Data.GoldSupport);
                         dataToPass.IgniteDuration = Data.IgniteDuration;
-                        Utils.gameState.DealSplashDamage(transform.position, radius, dataToPass, 0f, true, Data.TargetEnemy);
+                        Utils.gameState.DealSplashDamage(transform.parent.TransformPoint(Data.DestinationPosition), radius, dataToPass, 0f, true, Data.TargetEnemy);
                         Deactivate();
                         return;
                     }

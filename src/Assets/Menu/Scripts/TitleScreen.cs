@@ -175,6 +175,7 @@ namespace Dig
 				SplashSprite.gameObject.SetActive(false);
 				TitleFinishedAnimating = true;
 				BetaLabel.gameObject.SetActive(Utils.BetaMode);
+				BetaLabelOutline.gameObject.SetActive(Utils.BetaMode);
 			}
 		}
 	}

@@ -836,7 +836,7 @@ namespace Dig
 
             if (this.fadeColor)
             {
-                this.EnemySprite.color = new Color(this.EnemySprite.color.r - deltaTime, this.EnemySprite.color.g - deltaTime, this.EnemySprite.color.b - deltaTime, this.EnemySprite.color.a);
+                this.EnemySprite.color = new Color(Mathf.Max(0f, this.EnemySprite.color.r - deltaTime), Mathf.Max(0f, this.EnemySprite.color.g - deltaTime), Mathf.Max(0f, this.EnemySprite.color.b - deltaTime), this.EnemySprite.color.a);
 
                 if (this.EnemySprite.color.r == 0)
                 {

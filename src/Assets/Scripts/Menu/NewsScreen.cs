@@ -207,7 +207,7 @@ namespace Dig{
 							if(newsItem.HideIfAdsRemoved && !Common.Utils.ShowAds){continue;}
 							if(non_event_setup && newsItem.LargeAd){continue;}
 							if(!newsItem.IsValidVersion()){continue;}
-							if(newsItem.InGameLink != null && newsItem.InGameLink != string.Empty && !ValidInGameLinks.Contains(newsItem.InGameLink.ToUpper())){continue;}
+							if(newsItem.InGameLink != null && newsItem.InGameLink != string.Empty && System.Array.IndexOf(ValidInGameLinks.Split('|'), newsItem.InGameLink.ToUpper()) < 0){continue;}
 
 							if(newsItem.LargeAd){
 								NewsButtonLarge.newsItem = newsItem;

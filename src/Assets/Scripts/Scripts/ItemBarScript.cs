@@ -115,6 +115,7 @@ namespace Dig
 		
 		public void Hide()
 		{
+			animating = false;
 			Background.transform.localPosition = hidePosition;
 		}
 		

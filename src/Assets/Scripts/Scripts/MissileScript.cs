@@ -26,6 +26,7 @@ namespace Dig
 		private GameObject sprite;
 		private float fireballSparkCooldown = 0;
 		private bool playingTravelSound = false;
+		private GameObject explosionPrefab;
 		
 		// Use this for initialization
 		void Start ()
@@ -84,6 +85,7 @@ namespace Dig
                     playingTravelSound = true;
 					break;
 			}
+			explosionPrefab = explosion;
 	
 			pathIndex = 0;
 			CurrentPosition = new Vector3(startPosition.x, startPosition.y, posZ);
@@ -205,7 +207,7 @@ namespace Dig
                 Utils.gameAudioManager.PlayGameSound(GameAudioManager.GameSoundEffect.Trap_Damage);
             }
 
-			var explosion = (GameObject) Instantiate(Prefab_MissileExplosion);
+			var explosion = (GameObject) Instantiate(explosionPrefab);
 			var particles = explosion.GetComponent<ParticleSystem>();
 
 			particles.transform.position = transform.position;

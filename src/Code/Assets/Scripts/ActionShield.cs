@@ -138,7 +138,9 @@ namespace Dig {
                 BarsTransform.localPosition = -startPosition;
                 counter = 0;
 
-                Utils.gameAudioManager.PlayGameSound(GameAudioManager.GameSoundEffect.WaveTextWhoosh);
+                if (playStartSound) {
+                    Utils.gameAudioManager.PlayGameSound(GameAudioManager.GameSoundEffect.WaveTextWhoosh);
+                }
 
             }
 

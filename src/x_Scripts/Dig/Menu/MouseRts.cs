@@ -57,7 +57,7 @@ namespace Dig
 						slipperyScrollPixelsPerSecond2 = slipperyScrollPixelsPerSecond3;
 						slipperyScrollPixelsPerSecond3 = slipperyScrollPixelsPerSecond4;
 						
-						slipperyScrollPixelsPerSecond4 = ((previousYPosition != null && Input.mousePosition.y > previousYPosition) ? (Input.mousePosition.y - previousYPosition.Value) : (previousYPosition.Value - Input.mousePosition.y)) * (1 / Time.deltaTime) * scrollToScreenSizeRatio;
+						slipperyScrollPixelsPerSecond4 = (Input.mousePosition.y - previousYPosition.Value) * (1 / Time.deltaTime) * scrollToScreenSizeRatio;
 						
 						if ((slipperyScrollPixelsPerSecond4 > 0 && slipperyScrollPixelsPerSecond3 < 0) || (slipperyScrollPixelsPerSecond4 < 0 && slipperyScrollPixelsPerSecond3 > 0)) {
 							slipperyScrollPixelsPerSecond1 = 0;
@@ -77,7 +77,7 @@ namespace Dig
 		
 				else {
 					if (previousYPosition != null && slipperyScrollPixelsPerSecond1 != 0 && slipperyScrollPixelsPerSecond2 != 0 && slipperyScrollPixelsPerSecond3 != 0 && slipperyScrollPixelsPerSecond4 != 0) {
-						slipperyScrollPositive = (previousYPosition != null && Input.mousePosition.y > previousYPosition);
+						slipperyScrollPositive = slipperyScrollPixelsPerSecond4 > 0;
 						slipperyScrollPixelsPerSecond = (slipperyScrollPixelsPerSecond1 + slipperyScrollPixelsPerSecond2 + slipperyScrollPixelsPerSecond3 + slipperyScrollPixelsPerSecond4) / 4f;
 						
 						if (slipperyScrollPixelsPerSecond > 0 && slipperyScrollPixelsPerSecond4 > 0) {
@@ -94,8 +94,8 @@ namespace Dig
 							slipperyScrollPixelsPerSecond = 0;
 						}
 						
-						if (slipperyScrollPixelsPerSecond < 200 || slipperyScrollPixelsPerSecond > 200) {
-							slipperyScrollPixelsPerSecond *= 0.4f;
+						if (slipperyScrollPixelsPerSecond < -200 || slipperyScrollPixelsPerSecond > 200) {
+							slipperyScrollPixelsPerSecond = Mathf.Abs(slipperyScrollPixelsPerSecond) * 0.4f;
 							slipperyScroll = true;
 							slipperyScrollCounter = 0;
 							slipperyScrollSpeed = holdTime > 0.5f ? 2f : 3f;
@@ -128,7 +128,7 @@ namespace Dig
 					}
 					
 					else if(slipperyScroll) {
-						slipperyScrollCounter += Time.deltaTime * 2f;
+						slipperyScrollCounter += Time.deltaTime * slipperyScrollSpeed;
 						if (slipperyScrollCounter >= 1f) {
 							slipperyScroll = false;
 						} 
