@@ -167,7 +167,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void NewsWhoseImageFailsShowsItsDefaultAndCanBeClosed()
+		public void NewsWhoseImageFailsCanBeClosedAtOnce()
 		{
 			// The server has no French news images
 			I2.Loc.LocalizationManager.CurrentLanguage = Utils.LANG_FRENCH;
