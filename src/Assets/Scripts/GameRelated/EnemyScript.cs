@@ -414,7 +414,7 @@ namespace Dig
 
             if (this.Data.Type == Utils.EnemyType.IceBolt)
             {
-                this.EnemyTrail = ((GameObject)Instantiate(this.Data.Level == 1 ? this.Prefab_IceBoltTrail1 : Prefab_IceBoltTrail2)).GetComponent<TrailRenderer>();
+                this.EnemyTrail = Instantiate(this.Data.Level == 1 ? this.Prefab_IceBoltTrail1 : Prefab_IceBoltTrail2).GetComponent<TrailRenderer>();
 
                 this.EnemyTrail.transform.parent = this.EnemySprite.transform;
                 this.EnemyTrail.transform.localPosition = new Vector3(0, 5f, 0.0001f);
@@ -1051,7 +1051,7 @@ namespace Dig
                                         this.HealthBarBackground.SetSprite("Effects_Enemies_Health_Empty_Medium");
                                         this.HealthBar.SetSprite("Effects_Enemies_Health_Full_Medium");
 
-                                        GameObject od = (GameObject)Instantiate(this.Prefab_ArmourDrop);
+                                        GameObject od = Instantiate(this.Prefab_ArmourDrop);
                                         od.transform.parent = this.EnemySprite.transform;
                                         od.transform.localPosition = new Vector3(0f, 0f, -0.0001f);
                                         od.transform.localEulerAngles = Vector3.zero;

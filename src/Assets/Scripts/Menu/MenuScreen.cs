@@ -1058,7 +1058,7 @@ namespace Dig
                             continue;
                         }
 
-                        GameObject go = (GameObject)GameObject.Instantiate(levelButtonPrefab);
+                        GameObject go = GameObject.Instantiate(levelButtonPrefab);
                         lb = go.GetComponent<LevelButton>();
 
                         go.transform.parent = LevelPages[levelPage].transform;

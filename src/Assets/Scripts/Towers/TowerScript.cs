@@ -803,7 +803,7 @@ namespace Dig
             {
                 hasPowerCrystal = true;
 
-                GameObject go = (GameObject)Instantiate(Prefab_AttachedPowerOrb);
+                GameObject go = Instantiate(Prefab_AttachedPowerOrb);
 
                 go.transform.parent = transform;
                 go.transform.localPosition = Vector3.zero;
