@@ -244,11 +244,11 @@ namespace Dig
 
                             if (this.Data.Health > this.Data.MaxHealth / 2)
                             {
-                                this.SpawnEnemy(null, new SpawnEnemyEventArgs(this.Data, Utils.EnemyType.IceBolt, 1, (Utils.EnemyMoveType)(this.Data.SpawnCount == 1 ? 2 : (this.Data.SpawnCount == 2 ? 1 : 2))));
+                                this.SpawnEnemy(null, new SpawnEnemyEventArgs(this.Data, Utils.EnemyType.IceBolt, 1, this.Data.SpawnCount == 1 ? Utils.EnemyMoveType.Right : (this.Data.SpawnCount == 2 ? Utils.EnemyMoveType.Left : Utils.EnemyMoveType.Right)));
                             }
                             else
                             {
-                                this.SpawnEnemy(null, new SpawnEnemyEventArgs(this.Data, Utils.EnemyType.IceBolt, 2, (Utils.EnemyMoveType)(this.Data.SpawnCount == 1 ? 2 : (this.Data.SpawnCount == 2 ? 1 : 2))));
+                                this.SpawnEnemy(null, new SpawnEnemyEventArgs(this.Data, Utils.EnemyType.IceBolt, 2, this.Data.SpawnCount == 1 ? Utils.EnemyMoveType.Right : (this.Data.SpawnCount == 2 ? Utils.EnemyMoveType.Left : Utils.EnemyMoveType.Right)));
                             }
 
                             Utils.gameAudioManager.PlayGameSound(GameAudioManager.GameSoundEffect.Enemy_SpawnIceBolt);
@@ -266,7 +266,7 @@ namespace Dig
                         else if (this.Data.Type == Utils.EnemyType.Destroyer)
                         {
                             this.StartCoroutine(this.StartDelayedAnimation(this.Data.AnimationName + "_Attack", Utils.gameState.speedMode ? 0.05f : 0.1f));
-                            this.SpawnEnemy(null, new SpawnEnemyEventArgs(this.Data, Utils.EnemyType.IceBolt, 1, (Utils.EnemyMoveType)(this.Data.SpawnCount == 1 ? 2 : (this.Data.SpawnCount == 2 ? 1 : 2))));
+                            this.SpawnEnemy(null, new SpawnEnemyEventArgs(this.Data, Utils.EnemyType.IceBolt, 1, this.Data.SpawnCount == 1 ? Utils.EnemyMoveType.Right : (this.Data.SpawnCount == 2 ? Utils.EnemyMoveType.Left : Utils.EnemyMoveType.Right)));
                             Utils.gameAudioManager.PlayGameSound(GameAudioManager.GameSoundEffect.Enemy_SpawnIceBolt);
 
                             if (this.Data.SpawnCount < 3)
