@@ -1458,7 +1458,7 @@ namespace Dig
                             float x = Utils.gameState.Path[i].Position.x - transform.localPosition.x;
                             float y = Utils.gameState.Path[i].Position.y - transform.localPosition.y;
 
-                            SetNewIdleCenterPosition((float)(Mathf.Atan2(y, x) * 180f / Mathf.PI));
+                            SetNewIdleCenterPosition(Mathf.Atan2(y, x) * 180f / Mathf.PI);
                             return;
                         }
                     }
