@@ -295,14 +295,14 @@ namespace Dig
 
                         for (int i = 0; i < TargetEnemies.Count; i++)
                         {
-                            double d = damageLow + (Utils.gameState.random.NextDouble() * (damageHigh - damageLow));
+                            double baseDamage = damageLow + (Utils.gameState.random.NextDouble() * (damageHigh - damageLow));
                             //bonus for power crystal
-                            double d2 = d * (hasPowerCrystal ? Utils.playerSave.GetPowerOrbDamageBonus() : 1f);
+                            double damage = baseDamage * (hasPowerCrystal ? Utils.playerSave.GetPowerOrbDamageBonus() : 1f);
                             //support tower bonus
-                            d2 = d2 + d * (CurrentDamageBonus + StackingBonusPercentage);
+                            damage = damage + baseDamage * (CurrentDamageBonus + StackingBonusPercentage);
 
                             ProjectileScript p = Utils.gameState.ObjectPool.GetAvailableProjectile();
-                            p.Data.Setup(d2, speed, TargetEnemies[i], ProjectileSpawnPoint.position, projectileType, this, GoldSupportBonusCount > 0 ? true : false);
+                            p.Data.Setup(damage, speed, TargetEnemies[i], ProjectileSpawnPoint.position, projectileType, this, GoldSupportBonusCount > 0 ? true : false);
 
                             if (Utils.IsIceTowerType(Type))
                             {
@@ -543,16 +543,16 @@ namespace Dig
 
                         flashColorLightning.a = 1f;
 
-                        double d = damageLow + (Utils.gameState.random.NextDouble() * (damageHigh - damageLow));
+                        double baseDamage = damageLow + (Utils.gameState.random.NextDouble() * (damageHigh - damageLow));
                         //bonus for power crystal
-                        double d2 = d * (hasPowerCrystal ? Utils.playerSave.GetPowerOrbDamageBonus() : 1f);
+                        double damage = baseDamage * (hasPowerCrystal ? Utils.playerSave.GetPowerOrbDamageBonus() : 1f);
                         //support tower bonus
-                        d2 = d2 + d * (CurrentDamageBonus + StackingBonusPercentage);
+                        damage = damage + baseDamage * (CurrentDamageBonus + StackingBonusPercentage);
                         //multiplier
-                        d2 = d2 + d * (ChargeDamageMultiplier - 1);
+                        damage = damage + baseDamage * (ChargeDamageMultiplier - 1);
 
                         ProjectileScript p = Utils.gameState.ObjectPool.GetAvailableProjectile();
-                        p.Data.Setup(d2, speed, target, ProjectileSpawnPoint.position, projectileType, this, GoldSupportBonusCount > 0 ? true : false);
+                        p.Data.Setup(damage, speed, target, ProjectileSpawnPoint.position, projectileType, this, GoldSupportBonusCount > 0 ? true : false);
 
                         if (Utils.playerSave.HasUltimateLightningUpgrade() &&
                             random.NextDouble() < 0.2)
