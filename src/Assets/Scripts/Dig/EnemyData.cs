@@ -259,7 +259,7 @@ namespace Dig.Common
 
         public void SetOffsetDestination()
         {
-            bool reverseIntendedImplementationFlag = this.CurrentAngleDestination > 180;
+            bool destinationWasOver180 = this.CurrentAngleDestination > 180;
             if (this.PathIndex < 0) 
             {
                 SetDirection(MovementDirection.North);
@@ -336,7 +336,7 @@ namespace Dig.Common
                 }
                 else
                 {
-                    this.CurrentAngleDestination = (reverseIntendedImplementationFlag ? 360 : 0);
+                    this.CurrentAngleDestination = (destinationWasOver180 ? 360 : 0);
                 }
 
                 SetDirection(MovementDirection.North);
