@@ -173,14 +173,14 @@ namespace Dig{
 					
 					
 					//Read the order
-					int commaIndex = Common.Utils.newsOrder.IndexOf(":");
-					int fileID = System.Convert.ToInt32(Common.Utils.newsOrder.Substring(0, commaIndex));
+					int colonIndex = Common.Utils.newsOrder.IndexOf(":");
+					int fileID = System.Convert.ToInt32(Common.Utils.newsOrder.Substring(0, colonIndex));
 					if(fileID > Common.Utils.playerData.NewsCollectionID){
 						Common.Utils.playerData.NewsCollectionID = fileID;
 						Common.Utils.playerData.AllowNewsPopup = true;
 					}
 					
-					string orderString = Common.Utils.newsOrder.Substring(commaIndex + 1, Common.Utils.newsOrder.Length - commaIndex - 1);
+					string orderString = Common.Utils.newsOrder.Substring(colonIndex + 1, Common.Utils.newsOrder.Length - colonIndex - 1);
 					
 					//Split the IDs based on the order
 					string[] idOrder = orderString.Split(new string[]{","}, System.StringSplitOptions.RemoveEmptyEntries);
