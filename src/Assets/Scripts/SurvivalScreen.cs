@@ -53,7 +53,7 @@ namespace Dig
 		{
 			PopupScript.Show(animate);
 
-			score = Convert.ToInt32((double)Utils.gameState.SurvivalScore);
+			score = Convert.ToInt32(Utils.gameState.SurvivalScore);
 
 			Utils.playerSave.SaveSurvivalScore(score, finished, false, Utils.gameState);
 			GameOverTip.ShowTip(finished ? 3 : 0, false);

@@ -42,11 +42,11 @@ namespace Dig
 				{
 					if(isStone)
 					{
-						CreateSprite("Stone", "Dirt_Stone-01", Prefab_DirtSprite, new Vector3(0f, 0f, -0.01f + ((float)(y * 0.0001f))));
+						CreateSprite("Stone", "Dirt_Stone-01", Prefab_DirtSprite, new Vector3(0f, 0f, -0.01f + (y * 0.0001f)));
 					}
 					else if(isLava)
 					{
-						CreateSprite("Stone", "Dirt_Stone-Lava-01", Prefab_DirtSprite, new Vector3(0f, 0f, -0.01f + ((float)(y * 0.0001f))));
+						CreateSprite("Stone", "Dirt_Stone-Lava-01", Prefab_DirtSprite, new Vector3(0f, 0f, -0.01f + (y * 0.0001f)));
 					}
 					if(!isStoneOrLavaUnderneath)
 					{
