@@ -43,7 +43,7 @@ namespace Dig{
 				case (int)Utils.Castle.Ports:{
 					Gate.SetSprite("Castle_04_Gate-01-Open");
 					
-					ParticleSystem temp = ((GameObject)GameObject.Instantiate(Castle3_SlowFog_Prefab)).GetComponent<ParticleSystem>();
+					ParticleSystem temp = GameObject.Instantiate(Castle3_SlowFog_Prefab).GetComponent<ParticleSystem>();
 					temp.transform.parent = Gate.transform;
 					temp.transform.localPosition = new Vector3(0, 12, -1);
 					temp.gameObject.SetActive(true);
@@ -94,7 +94,7 @@ namespace Dig{
 							Towers[i].color = new Color(Towers[i].color.r, Towers[i].color.g, Towers[i].color.b, 0.0f);
 							RebuildingTowers.Add(Towers[i]);	
 							
-							GameObject tempRebuildEffect = (GameObject)GameObject.Instantiate(CastleRebuildEffect_Prefab);
+							GameObject tempRebuildEffect = GameObject.Instantiate(CastleRebuildEffect_Prefab);
 							tempRebuildEffect.transform.parent = Towers[i].transform.parent;
 							tempRebuildEffect.transform.localPosition = Towers[i].transform.localPosition + new Vector3(0, 60 + GetTowerExplosionAdjustment(i), -0.5f);
 							GameObject.Destroy(tempRebuildEffect, 2f);
@@ -108,7 +108,7 @@ namespace Dig{
 				}else{
 					if (Towers[i].gameObject.activeSelf == true){
 						if (animate){
-							GameObject tempRebuildEffect = (GameObject)GameObject.Instantiate(TowerExplosion_Prefab);		
+							GameObject tempRebuildEffect = GameObject.Instantiate(TowerExplosion_Prefab);		
 							tempRebuildEffect.transform.parent = Towers[i].transform.parent;
 							tempRebuildEffect.transform.localPosition = Towers[i].transform.localPosition + new Vector3(0, 140 + GetTowerExplosionAdjustment(i), -1);
 							tempRebuildEffect.GetComponent<ParticleSystem>().Play();

@@ -21,7 +21,7 @@ namespace Dig
 
         public void CreateStoneBackground(int y)
         { 
-            tk2dSprite spr = ((GameObject)Instantiate(Prefab_DirtUnderlaySprite)).GetComponent<tk2dSprite>();
+            tk2dSprite spr = Instantiate(Prefab_DirtUnderlaySprite).GetComponent<tk2dSprite>();
             spr.transform.parent = transform;
 
             spr.transform.localPosition = new Vector3(0, 0, y * -0.0001f);

@@ -96,7 +96,7 @@ namespace Dig
 			transform.parent = parent;
 			transform.localPosition = CurrentPosition;
 
-			var missileTransform = ((GameObject) Instantiate(missile)).transform;
+			var missileTransform = Instantiate(missile).transform;
 			missileTransform.parent = transform;
 			missileTransform.position = transform.position;
 
@@ -207,7 +207,7 @@ namespace Dig
                 Utils.gameAudioManager.PlayGameSound(GameAudioManager.GameSoundEffect.Trap_Damage);
             }
 
-			var explosion = (GameObject) Instantiate(explosionPrefab);
+			var explosion = Instantiate(explosionPrefab);
 			var particles = explosion.GetComponent<ParticleSystem>();
 
 			particles.transform.position = transform.position;

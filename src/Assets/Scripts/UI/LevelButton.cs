@@ -172,7 +172,7 @@ namespace Dig
 		
 		private void ShowGetStarEffect(Transform parent)
 		{
-			ParticleSystem ps = (GameObject.Instantiate(Prefab_GetStarEffect) as GameObject).GetComponent<ParticleSystem>();
+			ParticleSystem ps = GameObject.Instantiate(Prefab_GetStarEffect).GetComponent<ParticleSystem>();
 			
 			ps.transform.parent = parent;
 			ps.transform.localPosition = new Vector3(0.0f, 0.0f, 0.01f);
@@ -182,7 +182,7 @@ namespace Dig
 		
 		private void ShowShieldEffect(Transform parent)
 		{
-			ParticleSystem ps = (GameObject.Instantiate(Prefab_ShieldEffect) as GameObject).GetComponent<ParticleSystem>();
+			ParticleSystem ps = GameObject.Instantiate(Prefab_ShieldEffect).GetComponent<ParticleSystem>();
 			
 			ps.transform.parent = parent;
 			ps.transform.localPosition = new Vector3(0.0f, 0.0f, -0.01f);

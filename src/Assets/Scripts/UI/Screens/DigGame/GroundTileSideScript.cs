@@ -63,7 +63,7 @@ namespace Dig
 
 		private void CreateSprite(string name, string spriteName, GameObject spritePrefab, Vector3 localPosition)
 		{
-			tk2dSprite newSprite = ((GameObject)Instantiate(spritePrefab)).GetComponent<tk2dSprite>() as tk2dSprite;
+			tk2dSprite newSprite = Instantiate(spritePrefab).GetComponent<tk2dSprite>();
 				
 			newSprite.transform.parent = transform;
 			newSprite.transform.localPosition = localPosition;
