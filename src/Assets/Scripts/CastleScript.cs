@@ -43,12 +43,12 @@ namespace Dig{
 				case (int)Utils.Castle.Ports:{
 					Gate.SetSprite("Castle_04_Gate-01-Open");
 					
-					ParticleSystem temp = GameObject.Instantiate(Castle3_SlowFog_Prefab).GetComponent<ParticleSystem>();
-					temp.transform.parent = Gate.transform;
-					temp.transform.localPosition = new Vector3(0, 12, -1);
-					temp.gameObject.SetActive(true);
-					temp.startColor = Gate.color;
-					temp.Play();
+					ParticleSystem slowFog = GameObject.Instantiate(Castle3_SlowFog_Prefab).GetComponent<ParticleSystem>();
+					slowFog.transform.parent = Gate.transform;
+					slowFog.transform.localPosition = new Vector3(0, 12, -1);
+					slowFog.gameObject.SetActive(true);
+					slowFog.startColor = Gate.color;
+					slowFog.Play();
 					CastleGateDestroy2.Play();
 					break;	
 				}
@@ -108,10 +108,10 @@ namespace Dig{
 				}else{
 					if (Towers[i].gameObject.activeSelf == true){
 						if (animate){
-							GameObject tempRebuildEffect = GameObject.Instantiate(TowerExplosion_Prefab);		
-							tempRebuildEffect.transform.parent = Towers[i].transform.parent;
-							tempRebuildEffect.transform.localPosition = Towers[i].transform.localPosition + new Vector3(0, 140 + GetTowerExplosionAdjustment(i), -1);
-							tempRebuildEffect.GetComponent<ParticleSystem>().Play();
+							GameObject towerExplosion = GameObject.Instantiate(TowerExplosion_Prefab);		
+							towerExplosion.transform.parent = Towers[i].transform.parent;
+							towerExplosion.transform.localPosition = Towers[i].transform.localPosition + new Vector3(0, 140 + GetTowerExplosionAdjustment(i), -1);
+							towerExplosion.GetComponent<ParticleSystem>().Play();
 							
 							if (Utils.playerSave.RecycleTowers){
 								Utils.gameState.ObjectPool.GetAvailableTextEffect().Show(TextEffectScript.EffectType.Gold, 150, backgroundScript.SmokeParents[i].transform, new Vector3(0, ((i == 9) ? 120 : 160) + GetTowerExplosionAdjustment(i), -410), true);
