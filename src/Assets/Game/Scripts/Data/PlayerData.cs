@@ -273,9 +273,7 @@ namespace Dig.Common
 
         public bool HasAchievement(AchievementKey key)
         {
-            const bool trueValue = true;
-
-            return AchievementUnlocks.ContainsKey(key.ToString()) && AchievementUnlocks[key.ToString()] == trueValue;
+            return AchievementUnlocks.ContainsKey(key.ToString()) && AchievementUnlocks[key.ToString()] == true;
         }
 
         public void UnlockAchievement(AchievementKey key)
