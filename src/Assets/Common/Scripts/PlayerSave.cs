@@ -679,7 +679,7 @@ namespace Dig.Common
         {
             if (currentState != null)
             {
-                Utils.playerData.SurvivalLastScore = Convert.ToInt32((double)currentState.SurvivalScore);
+                Utils.playerData.SurvivalLastScore = Convert.ToInt32(currentState.SurvivalScore);
                 Utils.playerData.SurvivalHighestScore = (int)Utils.playerData.SurvivalHighestScore < Utils.playerData.SurvivalLastScore ? Utils.playerData.SurvivalLastScore : (int)Utils.playerData.SurvivalHighestScore;
                 Utils.playerData.SurvivalHighestWave = Utils.playerData.SurvivalHighestWave < currentState.WaveNumber ? currentState.WaveNumber : Utils.playerData.SurvivalHighestWave;
                 Utils.socialUtils.SumbitLeaderboardScore(Utils.LeaderboardList["SurvivalHighScore"], Utils.playerData.SurvivalLastScore);
