@@ -397,7 +397,7 @@ namespace Dig
 
 		void InstantiateHelpCard(int index, List<HelpCardScript> list)
 		{
-			GameObject h = (GameObject)Instantiate(Prefab_HelpCard);
+			GameObject h = Instantiate(Prefab_HelpCard);
 			h.transform.parent = HelpCardParent;
 			h.name = "HelpCard_" + index;
 			h.SetActive (false);
