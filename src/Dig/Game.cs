@@ -222,7 +222,7 @@ namespace Dig
             //Set camera zoom level
             mainCamera.ZoomFactor = Utils.ZoomFactor;
 
-            Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
             Utils.socialUtils.LoginComplete += HandleLoginComplete;
 
@@ -3449,7 +3449,7 @@ namespace Dig
             {
                 if (!Utils.gameState.Paused)
                 {
-                    Screen.sleepTimeout = (int)SleepTimeout.SystemSetting;
+                    Screen.sleepTimeout = SleepTimeout.SystemSetting;
                     Utils.gameAudioManager.EnabledMusicLowPassFilter(true);
                     Utils.gameAudioManager.PauseEnvironmentEffects();
                     Utils.gameState.Paused = true;
@@ -3464,7 +3464,7 @@ namespace Dig
         {
             if (Utils.gameState.Paused)
             {
-                Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+                Screen.sleepTimeout = SleepTimeout.NeverSleep;
                 Utils.gameAudioManager.EnabledMusicLowPassFilter(false);
                 Utils.gameAudioManager.UnpauseEnvironmentEffects();
                 Utils.gameState.Paused = false;
@@ -3749,7 +3749,7 @@ namespace Dig
             else
             {
                 VictoryScreen.Show(true);
-                Screen.sleepTimeout = (int)SleepTimeout.SystemSetting;
+                Screen.sleepTimeout = SleepTimeout.SystemSetting;
             }
         }
 
@@ -3794,7 +3794,7 @@ namespace Dig
             Utils.gameState.MuteGameAudio = true;
             Utils.gameAudioManager.ForceStopLoopingSounds();
             DefeatScreen.Show(true);
-            Screen.sleepTimeout = (int)SleepTimeout.SystemSetting;
+            Screen.sleepTimeout = SleepTimeout.SystemSetting;
         }
 
         private IEnumerator ShowSurvivalScreen(bool finished)
@@ -3809,7 +3809,7 @@ namespace Dig
             cameraScrollScript.UserIsScrolling = false;
             SurvivalScreen.Show(true, finished);
             Utils.gameAudioManager.FadeEnvironmentSound();
-            Screen.sleepTimeout = (int)SleepTimeout.SystemSetting;
+            Screen.sleepTimeout = SleepTimeout.SystemSetting;
         }
 
         void HandleIncentivisedVideoFinished(object sender, System.EventArgs e)
