@@ -209,7 +209,7 @@ namespace Dig
             {
                 if (showLeaderboardUI && Utils.gameState.SurvivalMode)
                 {
-                    Utils.socialUtils.SumbitLeaderboardScore(Utils.LeaderboardList["SurvivalHighScore"], System.Convert.ToInt32((double)Utils.gameState.SurvivalScore));
+                    Utils.socialUtils.SumbitLeaderboardScore(Utils.LeaderboardList["SurvivalHighScore"], System.Convert.ToInt32(Utils.gameState.SurvivalScore));
                     Utils.socialUtils.ShowLeaderboardUI(false);
                 }
             }
@@ -1943,7 +1943,7 @@ namespace Dig
                         Utils.gameAudioManager.PlayMenuSound(GameAudioManager.MenuSoundEffect.Button);
 
                         if (Utils.gameState.SurvivalMode)
-                            Utils.playerSave.SaveSurvivalScore(System.Convert.ToInt32((double)Utils.gameState.SurvivalScore), false, true, null);
+                            Utils.playerSave.SaveSurvivalScore(System.Convert.ToInt32(Utils.gameState.SurvivalScore), false, true, null);
                         else
                             Utils.playerSave.SaveNormalModeQuit(Utils.gameState.LevelDefinition.LevelNumber, Utils.gameState.RelicsCollected, Utils.gameState.RelicCount, true);
 
@@ -1953,7 +1953,7 @@ namespace Dig
                         Utils.gameAudioManager.PlayMenuSound(GameAudioManager.MenuSoundEffect.Button);
 
                         if (Utils.gameState.SurvivalMode)
-                            Utils.playerSave.SaveSurvivalScore(System.Convert.ToInt32((double)Utils.gameState.SurvivalScore), false, true, null);
+                            Utils.playerSave.SaveSurvivalScore(System.Convert.ToInt32(Utils.gameState.SurvivalScore), false, true, null);
                         else
                             Utils.playerSave.SaveNormalModeQuit(Utils.gameState.LevelDefinition.LevelNumber, Utils.gameState.RelicsCollected, Utils.gameState.RelicCount, false);
 
