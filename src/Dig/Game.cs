@@ -995,13 +995,13 @@ namespace Dig
                 if (Utils.gameState.GateActive || Utils.gameState.Gate2Active)
                 {
                     //Fireball castle gate, damage all enemies
-                    if (Utils.gameState.GameCastle == 2)
+                    if (Utils.gameState.GameCastle == (int)Utils.Castle.Hills)
                     {
                         MissileScript ms = GameObject.Instantiate(Prefab_Missile).GetComponent<MissileScript>();
                         ms.Activate(Utils.MissileType.Damage, MissileParentTransform, GroundTiles[2, 0].transform.localPosition, EffectsParentTransform);
                         Utils.gameState.ObjectPool.ShowLocalParticleEffect(ObjectPoolManager.EffectType.Trap_Damage, Utils.gameState.Path[0].transform.localPosition, -0.1f);
                     }
-                    else if (Utils.gameState.GameCastle == 3)
+                    else if (Utils.gameState.GameCastle == (int)Utils.Castle.Ports)
                     {
                         Utils.gameAudioManager.PlayGameSound(GameAudioManager.GameSoundEffect.Item_Freeze);
                         FreezeBackground.Fade(new Color(1f, 1f, 1f, 1f), new Color(1f, 1f, 1f, 0f), 10f, true);
@@ -1058,7 +1058,7 @@ namespace Dig
                 Utils.gameState.ObjectPool.ShowLocalParticleEffect(ObjectPoolManager.EffectType.CastleGate_Smoke, Utils.gameState.Path[0].transform.localPosition, 0f);
 
                 //Explode when hit
-                if (Utils.gameState.GameCastle == 1 && Utils.gameState.TowersRemaining > 0)
+                if (Utils.gameState.GameCastle == (int)Utils.Castle.Forest && Utils.gameState.TowersRemaining > 0)
                 {
                     ProjectileData pd = new ProjectileData();
                     pd.Damage = 300;
