@@ -1197,8 +1197,7 @@ namespace Dig
 
             GroundTiles[2, 0].transform.position = GroundTiles[2, 0].transform.position + new Vector3(0f, 25f, 0f);
             GroundTiles[2, 0].SetActive(string.Empty, true, true, false, true, false);
-            GroundTileScript gts = GroundTiles[2, 0];
-            Utils.gameState.Path.Insert(0, gts);
+            Utils.gameState.Path.Insert(0, GroundTiles[2, 0]);
 
             //read in rest of map definition
             for (int row = 0; row < Utils.gameState.LevelDefinition.LevelLength + bossMarginRows; row++)
