@@ -5,7 +5,6 @@ namespace Dig
 {
 	public class MouseRts : MonoBehaviour
 	{
-		//	0.First call Awake:
 		void Awake ()
 		{	
 			UpdateScreenOffsets();
@@ -22,7 +21,6 @@ namespace Dig
 			UpdateScreenOffsets();
 		}
 		
-		//	1. Then this
 		void Start ()
 		{
 			scrollToScreenSizeRatio = Utils.ScreenNativeHeight / Utils.ScreenHeight;

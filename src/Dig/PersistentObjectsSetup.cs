@@ -15,7 +15,6 @@ namespace Dig
 		public Transform Placeholder_HelpScreen;
 
 
-		//	0.First call Awake:
 		void Awake ()
 		{	
 			if (Utils.persistentObjectsParent == null) {
@@ -49,7 +48,6 @@ namespace Dig
 			}
 		}
 		
-		//	1. Then this
 		void Start ()
 		{
 			Utils.SetPersistentObjectsButtonCamera(MainCamera);
