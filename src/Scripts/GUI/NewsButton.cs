@@ -96,9 +96,9 @@ namespace Dig
                     scs.pixelsPerMeter = (show2x ? 2 : 1);
 
                     float xSize = 430 * (show2x ? 2 : 1);
-                    float ySzie = (newsItem.LargeAd ? 620 : 300) * (show2x ? 2 : 1);
+                    float ySize = (newsItem.LargeAd ? 620 : 300) * (show2x ? 2 : 1);
                     if (DownloadedNews != null) { Destroy(DownloadedNews); }
-                    DownloadedNews = tk2dSprite.CreateFromTexture<tk2dSprite>(www.texture, scs, new Rect(0, 0, xSize, ySzie), new Vector2(0, 0));
+                    DownloadedNews = tk2dSprite.CreateFromTexture<tk2dSprite>(www.texture, scs, new Rect(0, 0, xSize, ySize), new Vector2(0, 0));
 
                     DownloadedNews.transform.parent = DefaultNews.transform.parent;
                     DownloadedNews.transform.localPosition = DefaultNews.transform.localPosition;
