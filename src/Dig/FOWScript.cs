@@ -12,7 +12,7 @@ namespace Dig {
 		public int Y;
 		private UnityEngine.Vector3 startPosition = UnityEngine.Vector3.zero;
 		private UnityEngine.Vector3 currentPosition = UnityEngine.Vector3.zero;
-		private UnityEngine.Vector3 destinationPostition = UnityEngine.Vector3.zero;
+		private UnityEngine.Vector3 destinationPosition = UnityEngine.Vector3.zero;
 		private bool movingDown = false;
 		private bool fadeOut = false;
 		private float distance = 0;
@@ -44,10 +44,10 @@ namespace Dig {
 			//game movement
 			if (movingDown) {
 				this.distance += (UnityEngine.Time.deltaTime / 2.5f) * Utils.gameState.SpeedModifier;
-				this.currentPosition.y = Mathfx.Hermite(this.currentPosition.y, this.destinationPostition.y, this.distance);
+				this.currentPosition.y = Mathfx.Hermite(this.currentPosition.y, this.destinationPosition.y, this.distance);
 				this.transform.localPosition = this.currentPosition;
 				
-				if (this.currentPosition == this.destinationPostition) {
+				if (this.currentPosition == this.destinationPosition) {
 					this.movingDown = false;
 				}
 			}
