@@ -372,7 +372,7 @@ namespace Dig
             //If we haven't created the GENERAL card yet, do it now
             if (generalDetails == null)
             {
-                generalDetails = (Instantiate(Prefab_GeneralDetails) as GameObject).GetComponent<HelpCardGeneralDetails>();
+                generalDetails = Instantiate(Prefab_GeneralDetails).GetComponent<HelpCardGeneralDetails>();
                 generalDetails.gameObject.transform.parent = ExpandedArea.transform;
                 generalDetails.gameObject.transform.localPosition = Vector3.zero;
             }
@@ -399,7 +399,7 @@ namespace Dig
                     //Create the resource value stuff
                     if (resourceValueLabel == null)
                     {
-                        resourceValueLabel = (Instantiate(Prefab_ResourceValue) as GameObject).GetComponent<HelpCardResourceValue>();
+                        resourceValueLabel = Instantiate(Prefab_ResourceValue).GetComponent<HelpCardResourceValue>();
                         resourceValueLabel.gameObject.transform.parent = CardTitle.transform.parent;
                         resourceValueLabel.gameObject.transform.localPosition = Vector3.zero;
                     }
@@ -429,7 +429,7 @@ namespace Dig
             //If we haven't created the TOWER card yet, do it now
             if (towerDetails == null)
             {
-                towerDetails = (Instantiate(Prefab_TowerDetails) as GameObject).GetComponent<HelpCardTowerDetails>();
+                towerDetails = Instantiate(Prefab_TowerDetails).GetComponent<HelpCardTowerDetails>();
                 towerDetails.gameObject.transform.parent = ExpandedArea.transform;
                 towerDetails.gameObject.transform.localPosition = Vector3.zero;
             }
@@ -479,7 +479,7 @@ namespace Dig
         {
             if (enemyDetails == null)
             {
-                enemyDetails = (Instantiate(Prefab_EnemyDetails) as GameObject).GetComponent<HelpCardEnemyDetails>();
+                enemyDetails = Instantiate(Prefab_EnemyDetails).GetComponent<HelpCardEnemyDetails>();
                 enemyDetails.gameObject.transform.parent = ExpandedArea.transform;
                 enemyDetails.gameObject.transform.localPosition = Vector3.zero;
                 enemyDetails.gameObject.transform.localScale = new Vector3(1, 1, 1);
@@ -597,7 +597,7 @@ namespace Dig
         {
             if (bottomBorder == null)
             {
-                bottomBorder = Instantiate(Prefab_BottomBorder) as GameObject;
+                bottomBorder = Instantiate(Prefab_BottomBorder);
                 bottomBorder.gameObject.transform.parent = this.transform;
                 bottomBorder.gameObject.transform.localPosition = Vector3.zero;
             }

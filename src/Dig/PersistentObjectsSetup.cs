@@ -18,7 +18,7 @@ namespace Dig
 		void Awake ()
 		{	
 			if (Utils.persistentObjectsParent == null) {
-				Utils.persistentObjectsParent = GameObject.Instantiate(Prefab_PersistentObjects) as GameObject;
+				Utils.persistentObjectsParent = GameObject.Instantiate(Prefab_PersistentObjects);
 				
 				Utils.gameAudioManager = Utils.persistentObjectsParent.GetComponentInChildren<GameAudioManager>();
 				

@@ -611,7 +611,7 @@ namespace Dig
         public void AddParticleEffect(GameObject prefab)
         {
             DestroyParticleEffect();
-            activeParticleEffect = GameObject.Instantiate(prefab) as GameObject;
+            activeParticleEffect = GameObject.Instantiate(prefab);
             activeParticleEffect.transform.parent = GroundSprite.transform;
             activeParticleEffect.transform.localPosition = new Vector3(0, 0, -50);
         }
@@ -630,7 +630,7 @@ namespace Dig
         {
             if (this.resourceSparkle == null)
             {
-                GameObject sparkle = GameObject.Instantiate(Prefab_Sparkle) as GameObject;
+                GameObject sparkle = GameObject.Instantiate(Prefab_Sparkle);
                 this.resourceSparkle = sparkle.GetComponent<SparkleScript>();
                 this.resourceSparkle.transform.parent = this.DirtTexture.transform;
                 this.resourceSparkle.transform.localPosition = new Vector3(0, 0, -0.0001f);
@@ -741,7 +741,7 @@ namespace Dig
             if (this.background == null)
             {
                 // Instantiate background
-                this.background = (Instantiate(BackgroundPrefab) as GameObject).GetComponent<GroundTileBackgroundScript>();
+                this.background = Instantiate(BackgroundPrefab).GetComponent<GroundTileBackgroundScript>();
 
                 this.background.transform.parent = this.transform;
                 this.background.transform.localPosition = new Vector3(0, 0, 9.8f);
@@ -955,7 +955,7 @@ namespace Dig
         // Sets a tunnel blend object to display.
         public void SetTunnelBlendNorth()
         {
-            this.TunnelBlendNorth = (Instantiate(TunnelEndSpritePrefab) as GameObject).GetComponent<tk2dSprite>();
+            this.TunnelBlendNorth = Instantiate(TunnelEndSpritePrefab).GetComponent<tk2dSprite>();
             this.TunnelBlendNorth.transform.parent = this.gameObject.transform;
             this.TunnelBlendNorth.transform.localPosition = new Vector3(0, 0, -0.011f);
             this.TunnelBlendNorth.name = "Blend_North";
@@ -964,7 +964,7 @@ namespace Dig
         // Sets a tunnel blend object to display.
         public void SetTunnelBlendEast()
         {
-            this.TunnelBlendEast = (Instantiate(TunnelEndSpritePrefab) as GameObject).GetComponent<tk2dSprite>();
+            this.TunnelBlendEast = Instantiate(TunnelEndSpritePrefab).GetComponent<tk2dSprite>();
             this.TunnelBlendEast.transform.parent = this.gameObject.transform;
             this.TunnelBlendEast.transform.localPosition = new Vector3(0, 0, -0.011f);
             this.TunnelBlendEast.name = "Blend_East";
@@ -973,7 +973,7 @@ namespace Dig
         // Sets a tunnel blend object to display.
         public void SetTunnelBlendWest()
         {
-            this.TunnelBlendWest = (Instantiate(TunnelEndSpritePrefab) as GameObject).GetComponent<tk2dSprite>();
+            this.TunnelBlendWest = Instantiate(TunnelEndSpritePrefab).GetComponent<tk2dSprite>();
             this.TunnelBlendWest.transform.parent = this.gameObject.transform;
             this.TunnelBlendWest.transform.localPosition = new Vector3(-0, 0, -0.011f);
             this.TunnelBlendWest.name = "Blend_West";
@@ -982,7 +982,7 @@ namespace Dig
         // Sets a tunnel blend object to display.
         public void SetTunnelBlendSouth()
         {
-            this.TunnelBlendSouth = (Instantiate(TunnelEndSpritePrefab) as GameObject).GetComponent<tk2dSprite>();
+            this.TunnelBlendSouth = Instantiate(TunnelEndSpritePrefab).GetComponent<tk2dSprite>();
             this.TunnelBlendSouth.transform.parent = this.gameObject.transform;
             this.TunnelBlendSouth.transform.localPosition = new Vector3(0, -0, -0.011f);
             this.TunnelBlendSouth.name = "Blend_South";
@@ -1065,7 +1065,7 @@ namespace Dig
             {
                 if (this.resourceAnimation == null)
                 {
-                    this.resourceAnimation = (GameObject.Instantiate(DirtAnimationPrefab) as GameObject).GetComponent<tk2dSpriteAnimator>();
+                    this.resourceAnimation = GameObject.Instantiate(DirtAnimationPrefab).GetComponent<tk2dSpriteAnimator>();
                     this.resourceAnimation.transform.parent = this.gameObject.transform;
                     this.resourceAnimation.transform.localPosition = new Vector3(0, 0, -0.0131f);
                     this.resourceAnimation.Play(animationName);
@@ -1095,7 +1095,7 @@ namespace Dig
             {
                 if (this.resourceEffect == null)
                 {
-                    this.resourceEffect = Instantiate(particleEffect) as GameObject;
+                    this.resourceEffect = Instantiate(particleEffect);
                     this.resourceEffect.transform.parent = parentTransform;
                     this.resourceEffect.transform.localPosition = new Vector3(x, y, infront ? -0.001f : 0.001f);
                 }
@@ -1110,7 +1110,7 @@ namespace Dig
         private tk2dSprite CreateSprite(string name, string spriteName, GameObject spritePrefab, Vector3 localPosition)
         {
             // Instantiate sprite
-            tk2dSprite newSprite = (Instantiate(spritePrefab) as GameObject).GetComponent<tk2dSprite>();
+            tk2dSprite newSprite = Instantiate(spritePrefab).GetComponent<tk2dSprite>();
             newSprite.transform.parent = this.transform;
 
             // Set name and position
