@@ -23,8 +23,6 @@ namespace Dig
 
 		private string languageOnOpen = string.Empty;
 
-		static Dictionary<string, int> og;
-
 		void Awake()
 		{
 			foreach(var button in GameObject.FindGameObjectsWithTag("SettingsButton")) {

@@ -108,7 +108,6 @@ namespace Dig
 
 		private DateTime codesLastChecked = DateTime.MinValue;
 		private ObscuredString codes = null;
-		private static Dictionary<string, int> oh;
 
 		#region Lifecycle methods
 

@@ -93,7 +93,6 @@ namespace Dig
         float LSAnimation_Counter;
         float LSAnimation_StartX;
         float LSAnimation_EndX;
-        private static Dictionary<string, int> pageMap;
 
         private void Awake()
         {
