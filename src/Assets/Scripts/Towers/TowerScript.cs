@@ -1238,7 +1238,7 @@ namespace Dig
 
                         LightningSprite1.color = new Color(1f, 1f, 1f, 0);
                         LightningSprite2.color = pulseColor;
-                        LightningSprite2.transform.localEulerAngles = new Vector3(0, 0, (float)random.Next(1, 359));
+                        LightningSprite2.transform.localEulerAngles = new Vector3(0, 0, random.Next(1, 359));
                     }
                     else
                     {
@@ -1253,7 +1253,7 @@ namespace Dig
 
                         LightningSprite2.color = new Color(1f, 1f, 1f, 0);
                         LightningSprite1.color = pulseColor;
-                        LightningSprite1.transform.localEulerAngles = new Vector3(0, 0, (float)random.Next(1, 359));
+                        LightningSprite1.transform.localEulerAngles = new Vector3(0, 0, random.Next(1, 359));
                     }
                     else
                     {
